@@ -1,0 +1,7 @@
+namespace FXCore
+{
+    public interface Durable
+    {
+        double getDuration { get; }
+    }
+}

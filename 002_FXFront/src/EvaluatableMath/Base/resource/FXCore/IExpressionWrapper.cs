@@ -1,0 +1,8 @@
+namespace FXCore
+{
+    public interface IExpressionWrapper
+    {
+        Expression expression { get; }
+        void setExpression(Expression expr);
+    }
+}

@@ -1,0 +1,11 @@
+namespace FXCore
+{
+    public interface IPersistentStorage
+    {
+        int solvedProblemCount { get; }
+        void incrementSolvedProblemCount();
+
+        int sessionSequence { get; }
+        void incrementSessionSequence();
+    }
+}

@@ -1,0 +1,7 @@
+namespace FXCore
+{
+    public interface ISequencedModel
+    {
+        int index { get; set; }
+    }
+}

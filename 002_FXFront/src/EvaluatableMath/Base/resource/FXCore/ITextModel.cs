@@ -1,0 +1,7 @@
+namespace FXCore
+{
+    public interface ITextModel
+    {
+        string getText { get; }
+    }
+}

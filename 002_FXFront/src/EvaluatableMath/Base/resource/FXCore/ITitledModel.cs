@@ -1,0 +1,7 @@
+namespace FXCore
+{
+    public interface ITitledModel
+    {
+        string title { get; set; }
+    }
+}

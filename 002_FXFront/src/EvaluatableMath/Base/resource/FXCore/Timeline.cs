@@ -1,0 +1,8 @@
+namespace FXFront
+{
+    public interface TimelineListener
+    {
+        void onTimer(Timeline timeline);
+    }
+
+}

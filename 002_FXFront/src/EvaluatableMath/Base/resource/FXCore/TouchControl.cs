@@ -1,0 +1,7 @@
+namespace FXCore
+{
+    public interface TouchControl
+    {
+        void handleTouchEvent(TouchEvent touchEvent);
+    }
+}

@@ -1,0 +1,5 @@
+namespace FXCore {
+    public interface BitmapDrawable {
+        void deleted();
+    }
+}

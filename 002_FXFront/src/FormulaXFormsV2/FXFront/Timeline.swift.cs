@@ -1,0 +1,41 @@
+using System;
+using Xamarin.Forms;
+
+namespace FXFront {
+    public interface TimelineListener {
+        void onTimer(Timeline timeline);
+    }
+
+    public class Timeline {
+        private readonly long interval;
+        private readonly TimelineListener listener;
+
+        public bool running { get; private set; }
+
+        public Timeline(TimelineListener listener, long interval) {
+            this.listener = listener;
+            this.interval = interval;
+        }
+
+        public void play() {
+            if (!this.running) {
+                Xamarin.Forms.Device.StartTimer(TimeSpan.FromMilliseconds(this.interval), () => {
+                    if (this.running) {
+                        Xamarin.Forms.Device.BeginInvokeOnMainThread(() => {
+                            this.listener.onTimer(this);
+                        });
+                        return true;
+                    } else {
+                        return false;
+                    }
+                });
+
+                this.running = true;
+            }
+        }
+
+        public void stop() {
+            this.running = false;
+        }
+    }
+}
