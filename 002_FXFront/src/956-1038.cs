@@ -219,7 +219,7 @@ namespace FXCore {
         private void clearMeasure() { this.__measure = null; }
         // MARK: - Apply size
         // MARK: measure
-        public void applyContentMeasure(Layout.Context context, Size _size, Margin? _margin, Font? f, double _centerline, double _baseline = -1e+07) {
+        public void applyContentMeasure(Layout.Context context, Size _size, Margin? _margin = null, Font? f = null, double _centerline = 0, double _baseline = -1e+07) {
             this.initMeasure();
             var asz = context == null ? new Size() : this.composer.measureMinSpecSize(context, this);
             var hcl = asz.height > 0 ? 0.6 * asz.height : 0.0;
@@ -532,7 +532,7 @@ namespace FXCore {
         public void setChildPosition(Layoutable child, double _x, double _y) {
             this.setChildPosition(child, new Position(_x, _y));
         }
-        public void setChildPosition(Layoutable child, Position pos) {
+        public void setChildPosition(Layoutable child, Position pos = default) {
             this.composer.setChildPosition(this, child, pos);
         }
         public Position childContentPosition(Layoutable child) {

@@ -8,7 +8,6 @@ using System.Diagnostics;
 using System.Runtime.InteropServices.ComTypes;
 using Newtonsoft.Json;
 using System.Runtime.CompilerServices;
-using static FXCore.__RecordOption;
 
 namespace FXCore
 {
@@ -113,7 +112,7 @@ namespace FXCore
 							e.hostWidget.addOptionKeys(new List<Key>() { Key.approach });
                         }
                         else if (tkey == Key.integral) {
-                            e.hostWidget.addOptionKeys(new List<Key>() { Key.dx }, useInterval: false);
+                            e.hostWidget.addOptionKeys(new List<Key>() { Key.dx });
 						}
 						kaction.setDone();
                         return;
@@ -294,7 +293,7 @@ namespace FXCore
                     if(target.source is __View view) {
                         var termParts = view.layoutable.autoPositionParts;
                         if (termParts.IsEmpty()) {
-                            var phd = Measure.horizontal(termParts, equalHeights: false).Item2;
+                            var phd = Measure.horizontal(termParts).Item2;
                             var fsize = view.getFontSize() * 0.6;
                             target.applyContentMeasure(context, default(Size), phd, view.font, fsize);
                         }

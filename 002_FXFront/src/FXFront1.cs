@@ -438,11 +438,11 @@ namespace FXCore
                     var parentExpre = exprs[1];
                     if (this.front)
                     {
-                        context.contentPane.moveChildModelAfter(targetExpre, parentExpre);
+                        context.contentPane.moveChildModelAfter(targetExpre, parentExpre, null);
                     }
                     else
                     {   // Before.
-                        context.contentPane.moveChildModelBefore(targetExpre, parentExpre);
+                        context.contentPane.moveChildModelBefore(targetExpre, parentExpre, null);
                     }
                     return true;
                 }

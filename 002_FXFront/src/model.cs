@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using CSExtension;
 
 #pragma warning disable CS1591
 
@@ -34,7 +35,7 @@ public class DecoratedBlock : Block {
         }
     }
 
-    public override List<(View header, View container, List<ViewModel> args)> getArgContainers (ViewModel viewModel, List<ViewModel> args) {
+    public override List<(View, View, List<ViewModel>)> getArgContainers (ViewModel viewModel, List<ViewModel> args) {
         if (viewModel.view is __View v) {
             return ViewBuilder.argContainer(v, v.header, args);
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using CSExtension;
 
 #pragma warning disable CS1591
 

@@ -28,7 +28,8 @@ namespace FXCore {
             buttonMatrix3x2,
             buttonMatrix3x3,
             buttonNewLine,
-            buttonKeyboard
+            buttonKeyboard,
+            mkin_sigma, mkin_integral
         }
 
         public readonly Id id;
@@ -49,7 +50,7 @@ namespace FXCore {
         private static readonly Composer __composer = new __Composer();
         private static readonly FXCore.Drawable __drawable = new __Drawable();
 
-        public ImageView(ViewPane vpane, Image image, Composer composer = null, ViewTouchControl viewControl = null) : base(vpane, composer: composer ?? __composer, drawable: __drawable, viewControl: viewControl) {
+        public ImageView(ViewPane vpane, Image image, Composer composer = null, ViewTouchControl viewControl = null) : base(vpane, composer: composer ?? __composer, displayer: __drawable, viewControl: viewControl) {
             this.image = image;
         }
 
@@ -91,7 +92,7 @@ namespace FXCore {
         private static readonly Composer __composer = new __Composer();
         private static readonly FXCore.Drawable __drawable = new __Drawable();
 
-        public TintedImageView(ViewPane vpane, Composer composer = null, ViewTouchControl viewControl = null, List<(StyleSpec.Color, Image.Id)> tintImages = null) : base(vpane, composer: composer ?? __composer, drawable: __drawable, viewControl: viewControl) {
+        public TintedImageView(ViewPane vpane, Composer composer = null, ViewTouchControl viewControl = null, List<(StyleSpec.Color, Image.Id)> tintImages = null) : base(vpane, composer: composer ?? __composer, displayer: __drawable, viewControl: viewControl) {
             Assert.Debug(tintImages != null);
             this.tintImages = new List<(StyleSpec.Color, Image.Id)>(tintImages);
             Assert.Debug(this.tintImages.NonEmpty());

@@ -5,7 +5,7 @@ namespace FXFront
     using FXCore;
     using Xamarin.Forms;
 
-    public class DrawerView : View
+    public class DrawerView : Xamarin.Forms.View
     {
 		MathView mathView;
 		DrawerCanvas drawerCanvas;

@@ -3,6 +3,7 @@ using Xamarin.Forms;
 namespace FXFront
 {
     using FXCore;
+    using Device = Xamarin.Forms.Device;
 
 	public class Font
 	{

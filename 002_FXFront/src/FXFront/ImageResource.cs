@@ -24,13 +24,13 @@ namespace FXFront
 		}
 
 		/** リソースのストリームを取得 */
-		public static Stream imageStream(Image image)
+		public static System.IO.Stream imageStream(Image image)
 		{
 			string path = ImageResource.resourcePath(image);
 			if (path != null)
 			{
 				Assembly assembly = typeof(ImageResource).GetTypeInfo().Assembly;
-				Stream stream = assembly.GetManifestResourceStream(path);
+				System.IO.Stream stream = assembly.GetManifestResourceStream(path);
 				return stream;
 			}
 			Assert.DebugFalse();

@@ -6,6 +6,7 @@ using Xamarin.Forms;
 namespace FXFront
 {
     using FXCore;
+    using ListView = Xamarin.Forms.ListView;
 	using CSExtension;
 
 	public class MainDocumentPage : ContentPage

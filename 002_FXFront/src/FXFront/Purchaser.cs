@@ -24,8 +24,8 @@ namespace FXFront
           }
           else
           {
-            InAppPurchaseResult result  = await Platform.purchaseInAppProduct(product.productId);
-            if (result == InAppPurchaseResult.purchased)
+            PurchaseResult result  = await Platform.purchaseInAppProduct(product.productId);
+            if (result == PurchaseResult.Purchased)
             {
               UserAccount.accountManager.userStorage.oneTimePackPurchased = true;
               currentPage.DisplayAlert(Product.data.info.titleForDialog, "Thank you for purchase. Enjoy the App.", "OK");

@@ -4,7 +4,8 @@ using Xamarin.Forms;
 namespace FXFront
 {
 	using FXCore;
-	using FXCore.Network;
+	using static FXCore.Network;
+	using Device = Xamarin.Forms.Device;
 	using System.Net.Http;
 	using System.Text;
 

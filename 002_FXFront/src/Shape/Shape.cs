@@ -49,7 +49,7 @@ namespace FXCore {
 		public ShapeView(ViewModel vmodel, Shape shape, bool stroke, bool logicalUnitPath) : this(vmodel.viewPane, vmodel, shape, stroke, logicalUnitPath) {
 		} // constructor
 
-		public void fillPathViews(bool stroke, bool logicalUnitPath) {
+		public void fillPathViews(bool stroke, bool logicalUnitPath = false) {
 			if (pathViews.IsEmpty()) {
 				foreach (var p in shape.paths) {
 					var v = new PathView(viewPane, viewModel, p, stroke, logicalUnitPath);

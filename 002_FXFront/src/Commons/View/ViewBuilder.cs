@@ -59,7 +59,7 @@ namespace FXCore {
 			};
 		 }
 		//
-		public virtual List<(View cont, View after, List<ViewModel> args)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
+		public virtual List<(View, View, List<ViewModel>)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
 			Assert.Debug(viewModel.view != null);
 			return new List<(View cont, View after, List<ViewModel> args)>{(viewModel.view, null, args)};
 		}

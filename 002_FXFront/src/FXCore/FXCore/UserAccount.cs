@@ -1,7 +1,6 @@
 namespace FXCore {
 
     using System;
-    using Foundation;
 
     public enum ProductSubscriptionLevel { premium, free };
 

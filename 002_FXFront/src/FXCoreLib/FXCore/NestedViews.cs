@@ -21,7 +21,7 @@ namespace FXCore
                 if (target.source is BracketView bracketView)
                 {
                     var (size, margin, centerline) = bracketView.bracketType.measure(context, bracketView);
-                    bracketView.layoutable.applyContentMeasure(context, size, margin: margin, font: bracketView.font, centerLine: centerline);
+                    bracketView.layoutable.applyContentMeasure(context, size, margin, bracketView.font, centerline);
                 }
                 else
                     Assert.DebugFalse();

@@ -15,7 +15,7 @@ namespace FXCore
 			public ShowPenTip(Character character): base(character) { }
 			public Position position { get { return this.__position; } }
       public override bool? parseCommand(Character character, Stream stream) {
-        if(stream.readPoint(Reader.PointOption.defaultOption) is var pos && pos != null) {
+        if(Reader.readPoint(stream) is var pos && pos != null) {
           (var x, var y) = pos.Value;
           this.__position = new Position(x, y);
           (character as Character).addCommand(this);

@@ -12,7 +12,7 @@ namespace FXCore
             if(target.source is CanvasView canvasView && canvasView.isGlobalCanvas) {
                 var fontSize = canvasView.getFontSize();
                 var contentSize = canvasView.contentSize;
-                target.applyContentMeasure(context, new Size(contentSize.width + fontSize*2.5, contentSize.height + fontSize*2), topMargin: canvasView.centerline - canvasView.contentOffset_y);
+                target.applyContentMeasure(context, new Size(contentSize.width + fontSize*2.5, contentSize.height + fontSize*2), new Margin(0, canvasView.centerline - canvasView.contentOffset_y, 0, 0));
             }
         }
     }

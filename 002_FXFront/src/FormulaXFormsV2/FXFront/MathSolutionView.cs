@@ -55,8 +55,8 @@ namespace FXFront {
             get {
                 if (__solutionWindow == null) {
                     var tr = new SolutionWindow.Trait(
-                            new Font.Style(
-                                Font.TypeFace.textWithSerif, Font.TypeStyle.normal,
+                            new FXCore.Font.Style(
+                                FXCore.Font.TypeFace.textWithSerif, FXCore.Font.TypeStyle.normal,
                                 (int)Platform.device.solutionPlayFontSize),
                             StyleSpec.Color.White, presentationSize, 
                             isPartialPlay,

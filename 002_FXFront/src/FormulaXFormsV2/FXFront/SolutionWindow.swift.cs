@@ -12,13 +12,13 @@ namespace FXFront {
 
         }
         public struct Trait {
-            public Font.Style defaultFontStyle;
+            public FXCore.Font.Style defaultFontStyle;
             public StyleSpec.Color forgroundColor;
             public SolutionWindow.PresentationSize presentationSize;
             public bool isPartialPlay;
             public Size screenSize;
 
-            public Trait(Font.Style defaultFontStyle,
+            public Trait(FXCore.Font.Style defaultFontStyle,
                         StyleSpec.Color forgroundColor, SolutionWindow.PresentationSize presentationSize,
                         bool isPartialPlay, Size screenSize) {
                 this.defaultFontStyle = defaultFontStyle;
@@ -31,9 +31,9 @@ namespace FXFront {
 
         public class ViewerPane : ContentViewPane {
             public readonly SolutionWindow solutionPlayer;
-            private readonly Font.Style __defaultFontStyle;
+            private readonly FXCore.Font.Style __defaultFontStyle;
 
-            public override Font.Style defaultFontStyle => __defaultFontStyle;
+            public override FXCore.Font.Style defaultFontStyle => __defaultFontStyle;
 
             public ViewerPane(SolutionWindow solutionPlayer) : base(solutionPlayer) {
                 this.solutionPlayer = solutionPlayer;
@@ -50,7 +50,7 @@ namespace FXFront {
                         fontSize = (int)Platform.device.solutionPlayXLargeFontSize;
                         break;
                 }
-                __defaultFontStyle = new Font.Style(Font.TypeFace.textWithSerif, Font.TypeStyle.normal,
+                __defaultFontStyle = new FXCore.Font.Style(FXCore.Font.TypeFace.textWithSerif, FXCore.Font.TypeStyle.normal,
                         fontSize);
             }
 
@@ -131,7 +131,7 @@ namespace FXFront {
         override public double noteFitWidth => mathSolutionView.noteFitWidth;
         public override double widthBound => mathSolutionView.solutionFitWidth;
 
-        public override Font.Style defaultFontStyle => trait.defaultFontStyle;
+        public override FXCore.Font.Style defaultFontStyle => trait.defaultFontStyle;
         public override StyleSpec.Color forgroundColor => StyleSpec.Color.White;
         public override int pauseFrameCount => mathSolutionView.pauseFrameCount;
         public override double transparencyPerFrame => mathSolutionView.transparencyPerFrame;

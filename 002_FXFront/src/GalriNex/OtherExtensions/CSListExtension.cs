@@ -167,6 +167,11 @@ namespace CSExtension
 			return !list.Exists((t) => !predicate(t));
 		}
 
+		public static List<T> Flatten<T>(this List<List<T>> list)
+		{
+			return FXCore.Util.Flatten(list);
+		}
+
 		public static List<T> Reversed<T>(this List<T> list)
 		{
 			var result = new List<T>(list);

@@ -12,7 +12,7 @@ namespace FXCore {
     public BlockExpression(int modelId = 0, ViewBuilder viewBuilder = null): base(modelId, viewBuilder ) { }
  
     override public View createViewFrame(ViewModel viewModel, List<ViewModel> args) {
-      return new BlockExpressionView(pane: viewModel.viewPane) { 
+      return new BlockExpressionView(vpane: viewModel.viewPane) { 
         measureSpec = { padding = Padding.Spec.em(1.0, 0.6, 0.0, 0.6) } };
     }
   }

@@ -222,5 +222,81 @@ namespace FXCore {
     #endregion
   }
 
-
+  /** The editor's key codes of the functors: the DocTag functor codes. */
+  public struct EditKey {
+    public const int multiply = DocTag.__multiply;
+    public const int divide = DocTag.__divide;
+    public const int sigma = DocTag.__sum;
+    public const int pi = DocTag.__product;
+    public const int fraction = DocTag.__fraction;
+    public const int power = DocTag.__power;
+    public const int sqrt = DocTag.__sqrt;
+    public const int root = DocTag.__root;
+    public const int sin = DocTag.__sin;
+    public const int cos = DocTag.__cos;
+    public const int tan = DocTag.__tan;
+    public const int sec = DocTag.__sec;
+    public const int csc = DocTag.__csc;
+    public const int cot = DocTag.__cot;
+    public const int asin = DocTag.__arcsin;
+    public const int acos = DocTag.__arccos;
+    public const int atan = DocTag.__arctan;
+    public const int absolute = DocTag.__absolute;
+    public const int log = DocTag.__log;
+    public const int logBase = DocTag.__logn;
+    public const int ln = DocTag.__ln;
+    public const int approximate = DocTag.__approximateValue;
+    public const int greaterThanApproximate = DocTag.__approximateValueGreater;
+    public const int lessThanApproximate = DocTag.__approximateValueLesser;
+    public const int lim = DocTag.__lim;
+    public const int diff = DocTag.__differential;
+    public const int integrate = DocTag.__integral;
+    public const int dintegrate = DocTag.__dintegral;
+    public const int dintegeralInterval = DocTag.__dintegralInterval;
+    public const int partialDerivative = DocTag.__delta;
+    public const int equal = DocTag.__equality;
+    public const int lessThan = DocTag.__lessThan;
+    public const int greaterThan = DocTag.__greaterThan;
+    public const int lessThanOrEqual = DocTag.__lessThanEqual;
+    public const int greaterThanOrEqual = DocTag.__greaterThanEqual;
+    public const int notEqual = DocTag.__notEqual;
+    public const int deriveTo = DocTag.__deriveTo;
+    public const int deriveFrom = DocTag.__deriveFrom;
+    public const int equivalentTo = DocTag.__equivalent;
+    public const int approximateTo = DocTag.__approximate;
+    public const int approach = DocTag.__approach;
+    public const int and = DocTag.__and;
+    public const int or = DocTag.__or;
+    public const int alt = DocTag.__alternative;
+    public const int range = DocTag.__range;
+    public const int list = DocTag.__list;
+    public const int tuple = DocTag.__tuple;
+    public const int conditionalExpression = DocTag.__conditionalEval;
+    public const int phraseWords = DocTag.__phaseWords;
+    public const int functionApply = DocTag.__functionApply;
+    public const int functionInverse = DocTag.__functionInverse;
+    public const int functionScale = DocTag.__functionScale;
+    public const int functionCompose = DocTag.__functionCompose;
+    public const int functionAdd = DocTag.__functionAdd;
+    public const int functionProduct = DocTag.__functionProduct;
+    public const int functionDivide = DocTag.__functionDivide;
+    public const int staticDiff = DocTag.__differentialPrime;
+    public const int functionDiff = DocTag.__functionDiff;
+    public const int staticDoubleDiff = DocTag.__doubleDifferentialPrime;
+    public const int functionDoubleDiff = DocTag.__functionDoubleDiff;
+    public const int matrixComposer = DocTag.__matrixComposer;
+    public const int matrixAdd = DocTag.__matrixAdd;
+    public const int matrixProduct = DocTag.__matrixProduct;
+    public const int matrixScale = DocTag.__matrixScale;
+    public const int matrixPower = DocTag.__matrixPower;
+    public const int matrixInverse = DocTag.__matrixInverse;
+    public const int matrixDeterminant = DocTag.__matrixDeterminant;
+    public const int GCF = DocTag.__gcf;
+    public const int LCM = DocTag.__lcm;
+    public const int functionDomain = DocTag.__functionDomain;
+    public const int functionRange = DocTag.__functionRange;
+    public const int functionAsPhrase = DocTag.__functionPhrase;
+    public const int commandDiff = DocTag.__commandDerive;
+    public const int coordiante = DocTag.__coordinate;
+  }
 }

@@ -12,7 +12,7 @@ namespace FXCore {
     public InlineExpression(int modelId = 0) : base(modelId, null) { }
  
     override public View createViewFrame(ViewModel viewModel, List<ViewModel> args) {
-      return new InlineExpressionView(pane: viewModel.viewPane);
+      return new InlineExpressionView(vpane: viewModel.viewPane);
     }
   }
 

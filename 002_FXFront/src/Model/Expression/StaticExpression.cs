@@ -18,7 +18,7 @@ namespace FXCore {
       public static readonly __ViewBuilder instance = new __ViewBuilder();
 
       protected override View createContentView(ViewModel viewModel, List<ViewModel> args) {
-        return new StaticExpressionView(pane: viewModel.viewPane);
+        return new StaticExpressionView(vpane: viewModel.viewPane);
       }
     }
   }

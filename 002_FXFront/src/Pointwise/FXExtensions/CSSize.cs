@@ -1,12 +1,13 @@
 using System;
 
 using Xamarin.Forms;
-using Xamarin.Forms.Internals;
 
 namespace FXCore
 {
     public struct Size
     {
+        public static readonly Size zero = new Size();
+
         public Size(Xamarin.Forms.Size size)
         {
             this.width = size.Width;

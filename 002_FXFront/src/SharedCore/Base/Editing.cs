@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Collections.Generic;
+using CSExtension;
 
 namespace FXCore
 {

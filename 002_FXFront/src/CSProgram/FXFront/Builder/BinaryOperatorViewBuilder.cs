@@ -1,6 +1,5 @@
 using static FXCore.Font;
 using System.Collections.Generic;
-using CSParser;
 using CSExtension;
 
 namespace FXCore
@@ -18,7 +17,7 @@ namespace FXCore
             return BinaryOperatorView.make(viewModel, symbol);
         }
 
-        public override List<(View containerView, View argOuter, List<ViewModel> argVModels)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
+        public override List<(View, View, List<ViewModel>)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
         {
             var res = ViewBuilder.emptyContainer();
             if (viewModel.view is BinaryOperatorView boview)

@@ -1,6 +1,5 @@
 using static FXCore.Font;
 using System.Collections.Generic;
-using CSParser;
 using CSExtension;
 
 namespace FXCore
@@ -37,7 +36,7 @@ namespace FXCore
             return new BinaryRelationView(viewModel, symbol);
         }
 
-        public override List<(View containerView, View argOuter, List<ViewModel> argVModels)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
+        public override List<(View, View, List<ViewModel>)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
         {
             if (viewModel.view is BinaryRelationView brview)
             {

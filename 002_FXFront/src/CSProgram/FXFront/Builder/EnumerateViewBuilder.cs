@@ -1,6 +1,5 @@
 using static FXCore.Font;
 using System.Collections.Generic;
-using CSParser;
 using CSExtension;
 
 namespace FXCore
@@ -38,7 +37,7 @@ namespace FXCore
             }
         }
 
-        public override List<(View containerView, View argOuter, List<ViewModel> argVModels)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
+        public override List<(View, View, List<ViewModel>)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
         {
             //viewModel.view is computed by createViewFrame above
             Assert.Debug(viewModel.view != null);

@@ -1,6 +1,5 @@
 using static FXCore.Font;
 using System.Collections.Generic;
-using CSParser;
 using CSExtension;
 
 namespace FXCore
@@ -32,7 +31,7 @@ namespace FXCore
         }
 
         //overriden to yield results only on EnumerationView
-        public override List<(View containerView, View argOuter, List<ViewModel> argVModels)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
+        public override List<(View, View, List<ViewModel>)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
         {
             if(viewModel.view is BracketWrapperView bview)
             {

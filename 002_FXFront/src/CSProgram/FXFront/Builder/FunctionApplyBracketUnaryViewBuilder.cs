@@ -1,6 +1,5 @@
 using static FXCore.Font;
 using System.Collections.Generic;
-using CSParser;
 using CSExtension;
 
 namespace FXCore
@@ -30,7 +29,7 @@ namespace FXCore
             }
         }
 
-        public override List<(View containerView, View argOuter, List<ViewModel> argVModels)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
+        public override List<(View, View, List<ViewModel>)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
         {
             Assert.Debug(viewModel.view != null);
             Assert.Debug(args.Count <= 1);

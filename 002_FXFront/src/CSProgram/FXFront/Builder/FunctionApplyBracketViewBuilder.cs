@@ -1,6 +1,5 @@
 using static FXCore.Font;
 using System.Collections.Generic;
-using CSParser;
 using CSExtension;
 
 namespace FXCore
@@ -30,7 +29,7 @@ namespace FXCore
             else return HorzBoxView.unitBox(pview, brView);
         }
 
-        public override List<(View containerView, View argOuter, List<ViewModel> argVModels)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
+        public override List<(View, View, List<ViewModel>)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
         {
             var res = ViewBuilder.emptyContainer();
             //viewModel.view is computed by createViewFrame above

@@ -1,4 +1,3 @@
-using CSParser;
 using CSExtension;
 
 namespace FXCore

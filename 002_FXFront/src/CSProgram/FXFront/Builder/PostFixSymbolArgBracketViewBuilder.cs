@@ -1,5 +1,4 @@
 using static FXCore.Font;
-using CSParser;
 using CSExtension;
 
 namespace FXCore

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using CSExtension;
-using CSParser;
 
 namespace FXCore
 
@@ -14,7 +13,7 @@ namespace FXCore
             return new PowerView(viewModel);
         }
 
-        public override List<(View containerView, View argOuter, List<ViewModel> argVModels)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
+        public override List<(View, View, List<ViewModel>)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
         {
             var res = ViewBuilder.emptyContainer();
             if (viewModel.view is PowerView pview)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using CSParser;
 using CSExtension;
 using System.Runtime.CompilerServices;
 
@@ -17,7 +16,7 @@ namespace FXCore
             return rview;
         }
 
-        public override List<(View containerView, View argOuter, List<ViewModel> argVModels)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
+        public override List<(View, View, List<ViewModel>)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
         {
             if (viewModel.view is RootView rview)
             {

@@ -1,5 +1,4 @@
 namespace FXCore {
-using CSToolkit;
 
 public struct ExpressionView {
 
@@ -98,7 +97,7 @@ public struct ExpressionView {
 				return symbolVar(vmodel, Font.Symbol.symbolF);
 			default: {
 				return new CharView(vmodel, c, margin != null ? margin : EMargin.leftRight(0.03), italic: true,
-									typeface: Font.TypeFace.expressionSerif);
+									typeFace: Font.TypeFace.expressionSerif);
 			}
 		}
 	}

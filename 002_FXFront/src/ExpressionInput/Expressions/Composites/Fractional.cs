@@ -1,7 +1,6 @@
 using System;
 
 using System.Collections.Generic;
-using CSToolkit;
 namespace FXCore {
 
 	public class FractionalView: View {

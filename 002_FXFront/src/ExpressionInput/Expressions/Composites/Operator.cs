@@ -1,4 +1,3 @@
-using CSToolkit;
 
 
 
@@ -26,6 +25,26 @@ namespace FXCore {
 
 		public static SymbolView dot(ViewModel vmodel) {
 			return new SymbolView(vmodel, Font.Symbol.symbolDot);
+		}
+	}
+
+	public struct Operator {
+		/** The problem commands: the DocTag problem types. */
+		public enum Mark {
+			simplifyCommand = DocTag.__docProblemTypeSimplify,
+			expandCommand = DocTag.__docProblemTypeSimplifyExpand,
+			divideCommand = DocTag.__docProblemTypeSimplifyDivide,
+			limitCommand = DocTag.__docProblemTypeSimplifyLimit,
+			differentiateCommand = DocTag.__docProblemTypeSimplifyDifferentiate,
+			integrateCommand = DocTag.__docProblemTypeSimplifyIntegrate,
+			computeCommand = DocTag.__docProblemTypeCompute,
+			evaluateCommand = DocTag.__docProblemTypeEvaluate,
+			factorizeCommand = DocTag.__docProblemTypeFactorize,
+			equationCommand = DocTag.__docProblemTypeEquation,
+			inequalityCommand = DocTag.__docProblemTypeInequality,
+			multiEquationCommand = DocTag.__docProblemTypeMultiEquation,
+			graphCommand = DocTag.__docProblemTypeGraph,
+			generalSolveCommand = DocTag.__docProblemTypeGeneralSolve
 		}
 	}
 

@@ -1,4 +1,3 @@
-using CSToolkit;
 
 namespace FXCore {
 

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 
 using CSExtension;
-using FEnumExt;
 
 namespace FXCore {
     struct Parser {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
 
-using XString = FXCore.CSExtension.XString;
 using JToken = Newtonsoft.Json.Linq.JToken;
 using JArray = Newtonsoft.Json.Linq.JArray;
 using JObject = Newtonsoft.Json.Linq.JObject;
@@ -69,7 +68,7 @@ namespace FXCore {
         }
         
         protected override ViewWindowTouchControl registerTouchControl() {
-            return new ViewWindowTouchFocusControl(this, focusAuto: false); // default: focusAuto=false
+            return new ViewWindowTouchFocusControl(this); // default: focusAuto=false
         }
         public override ViewPane touchPane {
             get {

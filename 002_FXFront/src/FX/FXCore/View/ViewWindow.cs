@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Xamarin.Forms;
 using Newtonsoft.Json;
 
-using XString = FXCore.CSExtension.XString;
 using JToken = Newtonsoft.Json.Linq.JToken;
 using JArray = Newtonsoft.Json.Linq.JArray;
 using JObject = Newtonsoft.Json.Linq.JObject;

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using CSExtension;
-using FXGeometry;
 
 namespace FXCore
 {

@@ -10,6 +10,7 @@ namespace FXCore
             target,
             capture,
             bubble,
+            intrinsic,
         }
 
         public enum ReturnCode

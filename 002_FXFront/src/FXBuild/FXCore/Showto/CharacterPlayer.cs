@@ -3,7 +3,7 @@ using System.Collections.Generic;
 
 using CSExtension;
 
-using static Logger;
+using static FXCore.Logger;
 
 namespace FXCore {
 	///<summary address="Showto.Things.CharacterPlayer">キャラクタプレーヤ</summary>

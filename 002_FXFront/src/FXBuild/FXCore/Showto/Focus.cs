@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using CSExtension;
 
-using static Logger;
+using static FXCore.Logger;
 
 namespace FXCore {
 	///<summary address="Showto.Things.Focus">フォーカス: ドキュメントペインでアクティブになっているオブジェクト</summary>

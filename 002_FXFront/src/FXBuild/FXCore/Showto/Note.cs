@@ -1,6 +1,6 @@
 using CSExtension;
 
-using static Logger;
+using static FXCore.Logger;
 
 namespace FXCore {
 	///<summary>注釈</summary>

@@ -103,13 +103,13 @@ namespace FXCore {
                         expr.resetEditTerms();
                     }
                     if (container.childEmpty) {
-                        container.addChild(new EditLine(container, null));
+                        container.addChild(new EditLine(container));
                     }
                     container.setCursorAtLine(0);
                     _tokenKeys = _tokenKeys.FilterUnique();
                     _tokenKeys = _tokenKeys.Filter((TokenKey k) => !(k is PhraseKey));
                     if (_tokenKeys.NonEmpty()) {
-                        hostWidget.addOptionKeys(_tokenKeys.CastType<TokenKey, Key>(), enable:true);
+                        hostWidget.addOptionKeys(_tokenKeys.CastType<TokenKey, Key>(), initial:true);
                     }
                     __lineContainer = container;
                 }

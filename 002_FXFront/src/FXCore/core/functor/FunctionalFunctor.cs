@@ -110,7 +110,7 @@ namespace FXCore
 
         }
 
-        public bool needArgBracket(Expression.Model arg)
+        public bool needArgBracket(Model arg)
         {
             return ViewModel.isSignatureProduct(arg) || ViewModel.isPrefixedFunction(arg) || ViewModel.isAlgebraicOperation(arg);
         }
@@ -725,7 +725,7 @@ namespace FXCore
         }
 
         protected FunctionalFunctor(
-            Functor.ViewBuilder viewBuilder = null, 
+            ViewBuilder viewBuilder = null, 
             Expression.ValueType valueType = Expression.ValueType.typeNumberValue,
             Functor.Signature signature = Functor.Signature.wrapped,
             TFunctorEditTermBuider editTermBuilder = null) : base(viewBuilder, valueType, signature, editTermBuilder)
@@ -738,7 +738,7 @@ namespace FXCore
     public class FunctionAddFunctor : FunctionalFunctor
     {
 
-        public static bool needOperatorSymbolView(ViewModel vmodel, Expression.ViewModel arg2)
+        public static bool needOperatorSymbolView(ViewModel vmodel, ViewModel arg2)
         {
             var funOpt = FunctionExpression.of(arg2, FunctionScaleFunctor.instance);
             if(funOpt != null && !funOpt.IsEmpty())
@@ -752,7 +752,7 @@ namespace FXCore
             return true;
         }
 
-        public static View operatorSymbolView(ViewModel vmodel, Expression.ViewModel arg2)
+        public static View operatorSymbolView(ViewModel vmodel, ViewModel arg2)
         {
             if(needOperatorSymbolView(vmodel, arg2))
             {

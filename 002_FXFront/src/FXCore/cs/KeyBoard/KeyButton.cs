@@ -40,7 +40,7 @@ namespace FXCore{
 		public Rect? contentBound{
 			get{
 				if(bound != null){
-				    return bound - (Sides)cellPadding;
+				    return bound.Value - (Sides)cellPadding;
 				} else {
 				    return null;
 				}

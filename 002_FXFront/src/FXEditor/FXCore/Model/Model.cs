@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using CSExtension;
-using static Composer.Layout;
 using static CSExtension.ListExtension;
 using Newtonsoft.Json;
 
@@ -301,7 +300,7 @@ public class Model : FXCore.Tree<Model,Model.Tag>,TViewBuilder {
 		return getViewBuilder.createViewFrame(viewModel,args);
 	}
 	
-	public virtual List<(View container, View argBase, List<ViewModel> args)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
+	public virtual List<(View, View, List<ViewModel>)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
 		return getViewBuilder.getArgContainers(viewModel,args);
 	}
 	

@@ -84,8 +84,8 @@ namespace FXCore {
 			//----------------------------------------------
 			// Constructor
 			//----------------------------------------------
-			public Spec(Measure.FixableUnit left, Measure.FixableUnit top, 
-				Measure.FixableUnit right, Measure.FixableUnit bottom) {
+			public Spec(Measure.FixableUnit left = null, Measure.FixableUnit top = null, 
+				Measure.FixableUnit right = null, Measure.FixableUnit bottom = null) {
 				this.left = left;
 				this.top = top;
 				this.right = right;

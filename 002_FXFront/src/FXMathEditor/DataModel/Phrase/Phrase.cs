@@ -7,6 +7,7 @@ namespace FXCore
 
     public partial class Phrase: Tree<Phrase, Phrase.Tag>, Parseable
     {
+        public enum Tag { }
 
         // ========================
         bool __cleared = false;

@@ -10,7 +10,7 @@ namespace FXCore {
             }
             return view;
         }
-        public override List<(View frameView, View? element, List<ViewModel>? args)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
+        public override List<(View, View?, List<ViewModel>?)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
             if(viewModel.view is PowerView) {
                 PowerView wView = viewModel.view as PowerView;
                 if(args.IsEmpty()) {

@@ -7,7 +7,7 @@ namespace FXCore {
             View view = new DxView(viewModel);
             return view;
         }
-        public override List<(View frameView, View? element, List<ViewModel>? args)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
+        public override List<(View, View?, List<ViewModel>?)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
             DxView? view = viewModel.view as DxView ;
             if(view is DxView wView) {
                 if(args.IsEmpty()) {

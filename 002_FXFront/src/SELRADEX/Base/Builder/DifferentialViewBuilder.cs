@@ -7,7 +7,7 @@ namespace FXCore {
             View view = new DifferentialView(viewModel);
             return view;
         }
-        public override List<(View frameView, View? element, List<ViewModel>? args)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
+        public override List<(View, View?, List<ViewModel>?)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
             if(viewModel.view is DifferentialView) {
                 DifferentialView dView = viewModel.view as DifferentialView;
                 if(args.IsEmpty()) {

@@ -10,7 +10,7 @@ namespace FXCore {
                 return contentView;
             }
         }
-        override public List<(View frameView, View? element, List<ViewModel>? args)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
+        override public List<(View, View?, List<ViewModel>?)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
             if(viewModel.view is HeaderHolderView headerHolderView) {
                 return argContainer(headerHolderView,headerHolderView.header,args);
             } else {

@@ -7,7 +7,7 @@ namespace FXCore {
             View view = new DIntegralView(viewModel);
             return view;
         }
-        public override List<(View frameView, View? element, List<ViewModel>? args)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
+        public override List<(View, View?, List<ViewModel>?)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
             if(viewModel.view is DIntegralView) {
                 DIntegralView iView = viewModel.view as DIntegralView;
                 if(args.IsEmpty()) {

@@ -18,7 +18,7 @@ namespace FXCore {
             var columnCount = this.columnCount(viewModel);
             var bracketView = new BracketWrapperView(viewModel);
             bracketView.measureSpec.margin = Margin.Spec.em(0.3, 0.2, 0.3, 0.2);
-            var content = new GridHolderView(viewModel,rowCount,columnCount,context: Composer.AlignSpec.Align.alignCenter,padding:Margin.Spec.em(0.5, 0.07, 0.5, 0.07),sideColumnCount: sideColumnCount(viewModel));
+            var content = new GridHolderView(viewModel,rowCount,columnCount,align: Composer.AlignSpec.Align.alignCenter,elementMargin:Margin.Spec.em(0.5, 0.07, 0.5, 0.07),sideColumnCount: sideColumnCount(viewModel));
             bracketView.addLeftBracket(new Bracket(true));
             bracketView.leftBracket?.disableTouch();
             bracketView.addContent(content);
@@ -30,7 +30,7 @@ namespace FXCore {
             public Bracket(bool leftSide):base(__style,leftSide) {}
             static readonly __Style __style = new __Style();
             private class __Style :BracketView.Block.__Thick  {
-                protected override(double width,double height) measureHeight(Layout.Context context,BracketView bracketView) {
+                protected override(double height,double centerline) measureHeight(Layout.Context context,BracketView bracketView) {
                     return BracketView.TSideHeightMeasure.lineFitMeasure.measureHeight(context,bracketView);
                 }
                protected override double measureWidth(Layout.Context context,BracketView bracketView) {
@@ -41,7 +41,7 @@ namespace FXCore {
                }
             }
         }
-        public override List<(View frameView, View? element, List<ViewModel>? args)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
+        public override List<(View, View?, List<ViewModel>?)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
             if(viewModel.view is BracketWrapperView bracketView) {
                 if(bracketView.content is GridHolderView gridHolderView) {
                     var columnCount = this.columnCount(viewModel);

@@ -456,8 +456,7 @@ namespace FXCore {
 
 					if (pcontext.animator != null) {
 						var a = pcontext.animator;
-						Logger.player($"nextAnimator: playHead = {__chacterPlayerContext.playHead - 1}, duration = {a.duration}",
-							screenDump: false);
+						Logger.player($"nextAnimator: playHead = {__chacterPlayerContext.playHead - 1}, duration = {a.duration}");
 
 						return a;
 					}

@@ -116,7 +116,7 @@ namespace FXCore {
 					else {
 						var last = pvmodel.lastChild;
 						setCommandChildPrefix(command, model: last != null ? last.model : null);
-						contentPane.addChildModel(parent: pvmodel, child: cmodel);
+						contentPane.addChildModel(pvmodel, cmodel);
 					}
 					return true;
 				}

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using FXCore.CSExtension;
+using CSExtension;
 
 namespace FXCore
 {

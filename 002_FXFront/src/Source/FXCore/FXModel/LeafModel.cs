@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using FXCore.CSExtension;
-using Position = FXCore.Layout.Position;
+using CSExtension;
+using Position = FXCore.Position;
 
 namespace FXCore
 {
@@ -41,7 +41,7 @@ namespace FXCore
                 }
             }
 
-            public override List<(View container, View argView, List<ViewModel> vmodel)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
+            public override List<(View, View, List<ViewModel>)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
             {
                 Assert.DebugFalse();
                 return new List<(View container, View argView, List<ViewModel> vmodel)>();

@@ -9,6 +9,7 @@ using View = FXCore.View;
 using Font = FXCore.Font;
 using Layout = FXCore.Layout;
 using Rect = FXCore.Rect;
+using Device = Xamarin.Forms.Device;
 
 namespace FXFront
 {
@@ -167,9 +168,9 @@ namespace FXFront
         // Lazy
         private ViewerPane __solutionViewerPane;
 
-        private readonly Font.Style __defaultFontStyle = new Font.Style(
-            Font.TypeFace.textWithSerif,
-            Font.TypeStyle.normal,
+        private readonly FXCore.Font.Style __defaultFontStyle = new FXCore.Font.Style(
+            FXCore.Font.TypeFace.textWithSerif,
+            FXCore.Font.TypeStyle.normal,
             (int) Platform.device.solutionViewFontSize
         );
 
@@ -186,12 +187,12 @@ namespace FXFront
 
         public override double widthBound => mathView.widthBound;
 
-        public override Font.Style defaultFontStyle => __defaultFontStyle;
+        public override FXCore.Font.Style defaultFontStyle => __defaultFontStyle;
 
         public override StyleSpec.Color forgroundColor => StyleSpec.Color.Black;
 
         protected override ViewWindowTouchControl registerTouchControl() {
-            return new ViewWindowTouchFocusControl(this, processSingleTapEvent: true);
+            return new ViewWindowTouchFocusControl(this);
         }
 
         public override ViewPane touchPane => contentPane;
@@ -458,14 +459,14 @@ namespace FXFront
             #region - Implement Model
             public override View createViewFrame(ViewModel viewModel, List<ViewModel> args) {
                 ComposerView viewFrame = new ComposerView(this, viewModel);
-                var hbar = new ShapeView(viewModel, ShapeBuilder.rectangle, fillShape: false, strokeShape: false);
+                var hbar = new ShapeView(viewModel, ShapeBuilder.rectangle, stroke: false, logicalUnitPath: false);
                 hbar.setTag(View.Tag.titleBox_HLine);
                 hbar.fillColor = themeColor;
                 viewFrame.addChild(hbar);
                 return viewFrame;
             }
 
-            public override List<(View mergedView, View viewFrame, List<ViewModel> childArgViewModels)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
+            public override List<(View, View, List<ViewModel>)> getArgContainers(ViewModel viewModel, List<ViewModel> args) {
                 var viewFrame = viewModel.view as ComposerView;
                 if(viewFrame != null) {
                     var hbar = viewFrame.hbar;
@@ -573,7 +574,7 @@ namespace FXFront
             private Model noteContainerModel {
                 get {
                     if(__noteContainerModel == null) {
-                        var frame = new VerticalBoxModel(contentWidth: 0);
+                        var frame = new VerticalBoxModel();
                         frame.paddingSpec = new PaddingSpec(new StyleSpec.Padding(new StyleSpec.Sides(0.2, 0.4, 0.2, 0.4), true));
                         __noteContainerModel = frame;
                     }
@@ -615,7 +616,7 @@ namespace FXFront
             private Model __answerBox;
             public Model answerBox => __answerBox; 
 
-            public readonly VerticalBoxModel characterRootModel = new VerticalBoxModel(contentWidth: 0);
+            public readonly VerticalBoxModel characterRootModel = new VerticalBoxModel();
             public Model solutionBox => characterRootModel;
             public Size solutionBoxSize {
                 get {
@@ -715,7 +716,7 @@ namespace FXFront
 
                     if(!allowSolutionVisible && __answerBox != null) {
                         Assert.Debug(__invisibleMessageBox == null);
-                        __invisibleMessageBox = new StaticText(Localization.str("To view solution, need premium pack"), Font.TypeFace.unspecifiedFace, Font.TypeStyle.normal, (int) (Platform.device.normalFontSizeLogical * 0.8), StyleSpec.Color.DarkerGray);
+                        __invisibleMessageBox = new StaticText(Localization.str("To view solution, need premium pack"), FXCore.Font.TypeFace.unspecifiedFace, FXCore.Font.TypeStyle.normal, (int) (Platform.device.normalFontSizeLogical * 0.8), StyleSpec.Color.DarkerGray);
                         Assert.Debug(partContainerViewModel != null);
                         addChildModel(partContainerViewModel, __invisibleMessageBox);
                     }
@@ -748,13 +749,13 @@ namespace FXFront
 
                 var partName = FXCore.ModelBox.textPillBox(
                     titleText,
-                    fillColor: filledBox ? themeColor : StyleSpec.Color.None,
+                    background: filledBox ? themeColor : StyleSpec.Color.None,
                     borderColor: themeColor,
-                    borderThickness: borderThickness,
-                    textTypeface: Font.TypeFace.textNonSerif,
-                    textTypeStyle: Font.TypeStyle.bold,
-                    textSize: fs,
-                    foregroundColor: filledBox ? StyleSpec.Color.White : themeColor
+                    borderWidth: borderThickness,
+                    typeFace: FXCore.Font.TypeFace.textNonSerif,
+                    typeStyle: FXCore.Font.TypeStyle.bold,
+                    typeSize: fs,
+                    textColor: filledBox ? StyleSpec.Color.White : themeColor
                 );
 
                 {

@@ -321,7 +321,7 @@ public class VertBoxView: View {
     base(vpane, viewModel, Composer.verticalComposer, LineComposer.multiLineContainer,
          null, null) {}
   public VertBoxView(ViewPane vpane, params View[] childs):
-    this(vpane, null) {
+    this(vpane, (ViewModel)null) {
     addChild(childs); }
   public VertBoxView(ViewModel vmodel): this(vmodel.viewPane, vmodel) {}
 }	

@@ -245,13 +245,13 @@ namespace FXCore
     {
         public override void measureAutoSize(Layout.Context context, Layoutable target)
         {
-            (Size size, Margin margin, double wl) = Measure.horizontal(target.autoPositionMeasureParts, calculateFirstLineCenterline: true);
+            (Size size, Margin margin, double wl) = Measure.horizontal(target.autoPositionMeasureParts, alignFirstLine: true);
             target.applyContentMeasure(context, size, margin, target.font, wl);
         }
 
         public override void composeAutoParts(Layout.Context context, Layoutable target) =>
             Layout.horizontal(target, target.autoPositionParts,
                               target.centerline - target.padding.top,
-                              calculateFirstLineCenterline: true);
+                              alignFirstLine: true);
     }
 }

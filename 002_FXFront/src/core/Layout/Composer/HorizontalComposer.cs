@@ -81,7 +81,7 @@ namespace FXCore
                 Assert.Debug(ptIdx >= 0);
                 var ptsBefore = parts.DropRight(parts.Count - ptIdx - 1);
                 Assert.Debug(ptsBefore.Last() == centerlinePt);
-                var beforeSize = Measure.vertical(ptsBefore, AlignSpec.Align.alignLeft).size;
+                var beforeSize = Measure.vertical(ptsBefore, AlignSpec.Align.alignLeft).Item1;
                 wl = beforeSize.height - centerlinePt.centerlineBottom;
             } else {
                 wl = size.height * 0.5;

@@ -10,7 +10,7 @@ namespace FXCore
 
     public interface EditorHostWidget
     {
-        void addOptionKeys(List<Key> keys, bool initial);
+        void addOptionKeys(List<Key> keys, bool initial = false);
 
         Rect getViewPort { get; }
         double minViewPortHeight { get; }

@@ -4,14 +4,14 @@ namespace FXCore
 {
     public interface IResources
     {
-        Stream productInfoStream { get; }
-        Stream documentStream { get; }
-        Stream documentIndexStream { get; }
-        Stream solutionStream { get; }
-        Stream solutionIndexStream { get; }
-        Stream problemTemplateStream { get; }
-        Stream wordsStream { get; }
+        System.IO.Stream productInfoStream { get; }
+        System.IO.Stream documentStream { get; }
+        System.IO.Stream documentIndexStream { get; }
+        System.IO.Stream solutionStream { get; }
+        System.IO.Stream solutionIndexStream { get; }
+        System.IO.Stream problemTemplateStream { get; }
+        System.IO.Stream wordsStream { get; }
 
-        Stream fontFile(Font.TypeFace face, Font.TypeStyle style);
+        System.IO.Stream fontFile(Font.TypeFace face, Font.TypeStyle style);
     }
 }

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using CSExtension;
-using FEnumExt;
 
 namespace FXCore {
     public class TokenParser {

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 
-using StyleSpec;
+using static FXCore.StyleSpec;
 using CSExtension;
 
 namespace FXCore

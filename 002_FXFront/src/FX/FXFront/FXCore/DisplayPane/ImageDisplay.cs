@@ -1,4 +1,4 @@
-using StyleSpec;
+using static FXCore.StyleSpec;
 
 namespace FXCore
 {

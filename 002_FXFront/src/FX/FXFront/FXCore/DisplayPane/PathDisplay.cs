@@ -1,5 +1,5 @@
 using System;
-using StyleSpec;
+using static FXCore.StyleSpec;
 
 namespace FXCore
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
 
-using StyleSpec;
+using static FXCore.StyleSpec;
 using CSExtension;
 
 namespace FXCore
@@ -38,7 +38,7 @@ namespace FXCore
 		{
 		}
 
-		public ShapeDisplay (DisplayPane displayPane, Shape shape, LineStyle? lineStyle, Color? fillColor, Position offset)
+		public ShapeDisplay (DisplayPane displayPane, Shape shape, LineStyle? lineStyle = null, Color? fillColor = null, Position offset = default)
 			: this (displayPane, new List<ShapeDef> { new ShapeDef (shape, lineStyle, fillColor) }, offset, fillColor)
 		{
 		}

@@ -185,7 +185,7 @@ namespace FXCore
             {
                 if (viewModel.headChild is ViewModel head)
                 {
-                    if (head != arg && aview.startWithDigit())
+                    if (head != arg && ExpressionView.startWithDigit(aview))
                     {
                         if (viewModel.childCount > 1 && arg == viewModel.childList[1])
                         {
@@ -343,7 +343,7 @@ namespace FXCore
                 Assert.Debug(viewModel.view == null);
                 return new SqrtView(viewModel);
             }
-            public override List<(View container, View wrapper, List<ViewModel> viewModels)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
+            public override List<(View, View, List<ViewModel>)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
             {
                 if (viewModel.view is RootView r)
                 {

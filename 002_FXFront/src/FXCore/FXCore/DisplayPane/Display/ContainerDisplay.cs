@@ -3,9 +3,8 @@ using CSExtension;
 
 using Command = System.String;
 
-using Font = ui.Font;
-using FillStyle = StyleSpec.FillStyle;
-using LineStyle = StyleSpec.LineStyle;
+using Font = FXCore.Font;
+using LineStyle = FXCore.StyleSpec.LineStyle;
 
 namespace FXCore
 {

@@ -5,10 +5,9 @@ using CSExtension;
 
 using Command =System.String;
 
-using Font = ui.Font;
-using FillStyle = StyleSpec.FillStyle;
-using LineStyle = StyleSpec.LineStyle;
-using Color = StyleSpec.Color;
+using Font = FXCore.Font;
+using LineStyle = FXCore.StyleSpec.LineStyle;
+using Color = FXCore.StyleSpec.Color;
 
 namespace FXCore
 {

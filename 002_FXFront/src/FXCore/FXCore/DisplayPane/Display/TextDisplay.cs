@@ -5,10 +5,9 @@ using CSExtension;
 
 using Command =System.String;
 
-using Font = ui.Font;
-using FillStyle = StyleSpec.FillStyle;
-using LineStyle = StyleSpec.LineStyle;
-using Color = StyleSpec.Color;
+using Font = FXCore.Font;
+using LineStyle = FXCore.StyleSpec.LineStyle;
+using Color = FXCore.StyleSpec.Color;
 
 namespace FXCore
 {
@@ -26,7 +25,7 @@ namespace FXCore
 		public TextDisplay(DisplayPane displayPane,string _string,Font.TypeFace typeFace,Font.TypeStyle typeStyle,int fontSize,Color color,Position offset) :
 			base(displayPane,offset) { ; this._string = _string ; this.typeFace = typeFace ; this.typeStyle = typeStyle ; this.__fontSize = Math.Max(0,fontSize) ; this.color = color ; }
 
-		public TextDisplay(DisplayPane displayPane,string _string,Font font,Color color,Position offset) : 
+		public TextDisplay(DisplayPane displayPane,string _string,Font font,Color color,Position offset = default) : 
 			this(displayPane,_string,font.style.typeFace,font.style.typeStyle,font.style.typeSize,color,offset) { ; }
 
 		public void setFontSize(int fsize) { if (__fontSize != fsize) { __fontSize = Math.Max(0,fsize) ; displayPane.addInvalid(this) ; } }

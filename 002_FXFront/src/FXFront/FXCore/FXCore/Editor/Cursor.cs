@@ -1,7 +1,5 @@
 using System;
 using CSExtension;
-using HostPlatform;
-using Display;
 
 namespace FXCore {
 	public class Cursor {
@@ -17,12 +15,12 @@ namespace FXCore {
 
 		// Set cursor position.
 		// Returns true if the position has changed.
-		public bool setPosition(Position pos, bool record = false) {
+		public bool setPosition(Position pos, bool useInterval = false) {
 			Boolean updated = false;
 			
 			if (__position == null || __position != pos) {
 				__position = pos;
-				if(record) cursorPane.editor.history.recordCursorMove();
+				if(useInterval) cursorPane.editor.history.recordCursorMove();
 				updated = true;
 			}
 

@@ -1,5 +1,4 @@
 using CSExtension;
-using FXParser;
 
 
 namespace FXCore {

@@ -1,13 +1,10 @@
 using System;
 using CSExtension;
-using HostPlatform;
-using Display;
-using FXComposer;
 
 namespace FXCore {
 	public class CursorView : View, TTimerHandler {
 		private static Composer __composer = new __Composer();
-		private class __Composer : View.NullComposer {
+		private class __Composer : NullComposer {
 			public override void measureAutoSize(Layout.Context context,
 			                                     Layoutable target)
 			{
@@ -25,7 +22,7 @@ namespace FXCore {
 		}
 
 		private static __Drawable __drawable = new __Drawable();
-		private class __Drawable : View.Drawable {
+		private class __Drawable : Drawable {
 			public override DrawableDisplay createDrawableDisplay
 			(Display.Context dcontext, Displayable target)
 			{

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using CSExtension;
-using StyleSpec = FXCore.ViewInfo.StyleSpec;
+using StyleSpec = FXCore.StyleSpec;
 
 namespace FXCore
 {

@@ -10,7 +10,7 @@ using Xamarin.Forms;
 using Xamarin.Forms.Xaml;
 
 using Newtonsoft.Json;
-using StyleSpec = FXCore.ViewInfo.StyleSpec;
+using StyleSpec = FXCore.StyleSpec;
 
 namespace FXCore
 {

@@ -3,7 +3,7 @@ using System.Linq;
 using System.Collections.Generic;
 using CSExtension;
 
-using StyleSpec = FXCore.ViewInfo.StyleSpec;
+using StyleSpec = FXCore.StyleSpec;
 
 namespace FXCore
 {

@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using Position = FXCore.Layout.Position;
+using Position = FXCore.Position;
 
 namespace FXCore
 {

@@ -1,6 +1,6 @@
 using System.Collections.Generic;
-using FXCore.CSExtension;
-using Position = FXCore.Layout.Position;
+using CSExtension;
+using Position = FXCore.Position;
 
 namespace FXCore
 {
@@ -283,7 +283,7 @@ namespace FXCore
             static readonly __Composer __composer = new __Composer();
             static readonly __Drawable __drawable = new __Drawable();
 
-            public __View(ViewModel vmodel, ModelFrame modelFrame) : base(vmodel.viewPane, vmodel, __composer, drawable: __drawable)
+            public __View(ViewModel vmodel, ModelFrame modelFrame) : base(vmodel.viewPane, vmodel, __composer, displayer: __drawable)
             {
                 this.modelFrame = modelFrame;
             }
@@ -343,7 +343,7 @@ namespace FXCore
                             StyleSpec.LineStyle? stroke = null;
                             if (l.borderWidth > 0 && l.borderColor != StyleSpec.Color.None)
                             {
-                                stroke = new StyleSpec.LineStyle(width: Measure.converToDevicePixelUnit(l.borderWidth), color: l.borderColor);
+                                stroke = new StyleSpec.LineStyle(thickness: Measure.converToDevicePixelUnit(l.borderWidth), color: l.borderColor);
                             }
 
                             StyleSpec.Color? fill = null;

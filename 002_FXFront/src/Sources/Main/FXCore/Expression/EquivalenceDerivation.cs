@@ -210,14 +210,14 @@ namespace FXCore
                                     else
                                     {
                                         // Replace it with a new view.
-                                        ev = new LineExpressionView(derivation, viewModel, isFirst: isFirst);
+                                        ev = new LineExpressionView(derivation, viewModel, firstLine: isFirst);
                                         derivationView.addChildAfter(ev, v);
                                         derivationView.removeChild(v);
                                     }
                                 }
                                 else
                                 {
-                                    ev = new LineExpressionView(derivation, viewModel, isFirst: isFirst);
+                                    ev = new LineExpressionView(derivation, viewModel, firstLine: isFirst);
                                     derivationView.addChild(ev);
                                 }
                                 Assert.Debug(ev != null);

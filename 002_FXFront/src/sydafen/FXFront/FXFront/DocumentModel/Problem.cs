@@ -1,11 +1,9 @@
 using System;
 using System.IO;
 using System.Collections.Generic;
-using CSUtility;
 using CSExtension;
 using Xamarin.Forms;
 using Newtonsoft.Json;
-using CSBackEnd;
 
 namespace FXCore
 {
@@ -155,7 +153,7 @@ namespace FXCore
 
 		public override View createViewFrame(ViewModel viewModel, List<ViewModel> args)
 		{
-			var indexView = new TextView(viewModel, index.ToString(), margin:null, padding:null, editable:false); 
+			var indexView = new TextView(viewModel, index.ToString(), margin:null, padding:null); 
 			indexView.measureSpec.fontStyle = new Font.Style(Font.TypeFace.textNonSerif, Font.TypeStyle.bold, -1);
 			indexView.textColor = UserAccount.isPaidServiceEnabled || !isPremiumContent ? StyleSpec.Color.MuteBlue : StyleSpec.Color.Brick;
 			indexView.measureSpec.padding = Padding.Spec.em(0, 0, 0.7, 0);

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using Xamarin.Forms;
 
-using CSUtility;
 using CSExtension;
 
 namespace FXCore

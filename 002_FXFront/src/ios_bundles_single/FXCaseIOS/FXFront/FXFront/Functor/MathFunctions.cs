@@ -308,7 +308,7 @@ namespace FXCore
             {
                 var vartableExp = args[0];
                 var bodyExp = args[1];
-                return Cons(wrapParenthesisIf(bodyExp, needBracketForTerms(bodyExp, bodyExp.editTerms)), new EditLim(EditTermRun.make(vartableExp.editTerms)));
+                return CSExtension.ListExtension.Cons(wrapParenthesisIf(bodyExp, needBracketForTerms(bodyExp, bodyExp.editTerms)), new EditLim(EditTermRun.make(vartableExp.editTerms)));
             }
             else
             {
@@ -334,7 +334,7 @@ namespace FXCore
                 if (needBracket(viewModel: viewModel, arg: arg))
                 {
                     var wrapper = viewModel.argUpdateWrapper(arg);                    
-                    return View.wrapBracket(rview: arg.view, wrapper: wrapper);
+                    return View.wrapBracket(arg.view, wrapper);
                 }
                 else
                 {
@@ -388,7 +388,7 @@ namespace FXCore
             {
                 var valueExp = args[0];
                 var editTermsOfValueExp = (needBracketForTerms(valueExp, new List<EditTerm>())) ? wrapParenthesis(valueExp) : valueExp.editTerms;
-                var ssEdit = EditTermRun.make(edits: EditKeyTerm.apply(Key.plus));
+                var ssEdit = EditTermRun.make(EditKeyTerm.apply(Key.plus));
                 editTermsOfValueExp.Add(new EditPower(ssEdit));
                 return editTermsOfValueExp;
             }
@@ -403,7 +403,7 @@ namespace FXCore
         {
             protected override View scriptSymbolView(ViewModel vmodel)
             {
-                return new SymbolView(viewModel: vmodel, symbol: Font.Symbol.symbolPlus);
+                return new SymbolView(vmodel: vmodel, symbol: Font.Symbol.symbolPlus);
             }
         }
     }
@@ -424,7 +424,7 @@ namespace FXCore
             {
                 var valueExp = args[0];
                 var editTermsOfValueExp = (needBracketForTerms(valueExp, new List<EditTerm>())) ? wrapParenthesis(valueExp) : valueExp.editTerms;
-                var ssEdit = EditTermRun.make(edits: EditKeyTerm.apply(Key.minus));
+                var ssEdit = EditTermRun.make(EditKeyTerm.apply(Key.minus));
                 editTermsOfValueExp.Add(new EditPower(ssEdit));
                 return editTermsOfValueExp;
             }
@@ -439,7 +439,7 @@ namespace FXCore
         {
             protected override View scriptSymbolView(ViewModel vmodel)
             {
-                return new SymbolView(viewModel: vmodel, symbol: Font.Symbol.symbolMinus);
+                return new SymbolView(vmodel: vmodel, symbol: Font.Symbol.symbolMinus);
             }
         }
     }
@@ -467,7 +467,7 @@ namespace FXCore
                     EditKeyTerm edKeyTerm = edTerm as EditKeyTerm;
                     if (edKeyTerm != null)
                     {
-                        return Cons(wrapParenthesisIf(bodyExp, needBracketForTerms(bodyExp, bodyExp.editTerms)), new EditDifferential(edKeyTerm));
+                        return CSExtension.ListExtension.Cons(wrapParenthesisIf(bodyExp, needBracketForTerms(bodyExp, bodyExp.editTerms)), new EditDifferential(edKeyTerm));
                     }
                 }
                 Assert.DebugFalse();
@@ -497,7 +497,7 @@ namespace FXCore
                 if (needBracket(viewModel: viewModel, arg: arg))
                 {
                     var wrapper = viewModel.argUpdateWrapper(arg);
-                    return View.wrapBracket(rview: arg.view, wrapper: wrapper);
+                    return View.wrapBracket(arg.view, wrapper);
                 }
                 else
                 {
@@ -582,7 +582,7 @@ namespace FXCore
             public override View createViewFrame(ViewModel viewModel, List<ViewModel> args)
             {
                 Assert.Debug(viewModel.view == null);
-                return new IIntegralView(viewModel: viewModel);
+                return new IIntegralView(viewModel);
             }
 
             public override List<(View, View, List<ViewModel>)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
@@ -596,7 +596,7 @@ namespace FXCore
                     }
                     else if (args.Count == 1)
                     {
-                        return argContainer(worldView: thisView.getBodyHolder(), superView: null, arg: args[0]);
+                        return argContainer(thisView.getBodyHolder(), null, args[0]);
                     }
                     else if(args.Count == 2)
                     {
@@ -622,7 +622,7 @@ namespace FXCore
                 if (needBracket(viewModel: viewModel, arg: arg))
                 {
                     var wrapper = viewModel.argUpdateWrapper(arg);
-                    return View.wrapBracket(rview: arg.view, wrapper: wrapper);
+                    return View.wrapBracket(arg.view, wrapper);
                 }
                 else
                 {
@@ -655,7 +655,7 @@ namespace FXCore
                 var xvarTableExp = args[1];
                 var bodyExp = args[2];
                 var dxExp = args[3];
-                var ret = new List<EditTerm>() { new EditIntegral(lowerBound:EditTermRun.make(domainExp.editTerms), upperBound:EditTermRun.make(xvarTableExp.editTerms)) };
+                var ret = new List<EditTerm>() { new EditIntegral(EditTermRun.make(domainExp.editTerms), EditTermRun.make(xvarTableExp.editTerms)) };
                 ret.AddRange(wrapParenthesisIf(bodyExp, needBracketForTerms(bodyExp, bodyExp.editTerms)));
                 ret.AddRange(dxExp.editTerms);
                 return ret;
@@ -683,7 +683,7 @@ namespace FXCore
                 if (needBracket(viewModel: viewModel, arg: arg))
                 {
                     var wrapper = viewModel.argUpdateWrapper(arg);
-                    return View.wrapBracket(rview: arg.view, wrapper: wrapper);
+                    return View.wrapBracket(arg.view, wrapper);
                 }
                 else
                 {
@@ -714,7 +714,7 @@ namespace FXCore
             public override View createViewFrame(ViewModel viewModel, List<ViewModel> args)
             {
                 Assert.Debug(viewModel.view == null);
-                return new DIntegralIntervalView(viewModel: viewModel);
+                return new DIntegralIntervalView(viewModel);
             }
             public override List<(View, View, List<ViewModel>)> getArgContainers(ViewModel viewModel, List<ViewModel> args)
             {
@@ -727,7 +727,7 @@ namespace FXCore
                     }
                     if (args.Count == 1)
                     {
-                        return argContainer(worldView: thisView.getBodyHolder(), superView: null, arg: args[0]);
+                        return argContainer(thisView.getBodyHolder(), null, args[0]);
                     }
                     else if (args.Count == 2)
                     {
@@ -940,7 +940,7 @@ namespace FXCore
         {
             if (needOperatorSymbolView(vmodel:vmodel, arg2:arg2))
             {
-                return new SymbolView(viewModel: vmodel, symbol: Font.Symbol.symbolPlus);
+                return new SymbolView(vmodel: vmodel, symbol: Font.Symbol.symbolPlus);
             }
             else
             {

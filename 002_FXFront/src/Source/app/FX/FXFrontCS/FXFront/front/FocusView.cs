@@ -1,8 +1,9 @@
 using CSExtension;
 
 using FXCore;
-using FXCore.Font;
-using FXCore.StyleSpec;
+using static FXCore.Font;
+using Color = FXCore.StyleSpec.Color;
+using LineStyle = FXCore.StyleSpec.LineStyle;
 
 namespace FXFront
 {
@@ -88,7 +89,7 @@ namespace FXFront
             }
 
             public override double widthBound => this.contentViewer.widthBound;
-            public override Font.Style defaultFontStyle => this.contentViewer.defaultFontStyle;
+            public override FXCore.Font.Style defaultFontStyle => this.contentViewer.defaultFontStyle;
             public override Color forgroundColor => this.contentViewer.forgroundColor;
 
             private bool enableFocusView => this.contentViewer.enableFocusView;
@@ -119,7 +120,7 @@ namespace FXFront
 
         private ContentFocusWindow __contentFocusWindow;
 
-        public MathModelFocusView(Model model, Font.Style? fontStyle = null, Color? forgroundColor = null, double? widthBound = null,
+        public MathModelFocusView(Model model, FXCore.Font.Style? fontStyle = null, Color? forgroundColor = null, double? widthBound = null,
             Padding? padding = null) :
             base(model, fontStyle, forgroundColor, widthBound, padding)
         {
@@ -185,7 +186,7 @@ namespace FXFront
                         Rect viewPort = new Rect(offset.x - delta, offset.y - delta,
                             offset.x + size.width + delta, offset.y + size.height + delta);
 
-                        this.setScrollViewPort(viewPort, initial: true);
+                        this.setScrollViewPort(viewPort);
                     }
                 }
 

@@ -7,7 +7,6 @@ using FXCore;
 
 using Xamarin.Forms;
 
-using static CSExtension.ConfigString;
 
 using Size = FXCore.Size;
 using View = Xamarin.Forms.View;
