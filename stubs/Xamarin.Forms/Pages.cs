@@ -170,12 +170,15 @@ namespace Xamarin.Forms
 		public void sendStart() { OnStart(); }
 	}
 
+	public enum TargetIdiom { Unsupported, Phone, Tablet, Desktop }
+
 	/** Device: the main-thread queue and the timers, run by the host in virtual time. */
 	public static class Device
 	{
 		public const string Android = "Android";
 		public const string iOS = "iOS";
 		public static string RuntimePlatform { get; set; } = Android;
+		public static TargetIdiom Idiom { get; set; } = TargetIdiom.Phone;
 
 		class Timer { public double due; public TimeSpan interval; public Func<bool> callback; }
 

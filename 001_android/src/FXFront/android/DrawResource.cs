@@ -18,8 +18,9 @@ using Xamarin.Forms.Platform.Android;
 
 using CSExtension;
 using FXCore;
-using FXCore.StyleSpec;
+using LineStyle = FXCore.StyleSpec.LineStyle;
 using Rect = FXCore.Rect;
+using Canvas = Android.Graphics.Canvas;
 using Path = FXCore.Path;
 using Image = FXCore.Image;
 using Font = FXCore.Font;
@@ -69,14 +70,14 @@ namespace FXFront.Droid
 	{
 		static Android.Graphics.Paint painter = new Android.Graphics.Paint();
 
-		public static (double, double) measureString(string str, Font.TypeFace tface, Font.TypeStyle style, int size)
+		public static (double, double) measureString(string str, FXCore.Font.TypeFace tface, FXCore.Font.TypeStyle style, int size)
 		{
 			painter.SetTypeface(TypefaceFactory.getTypeface(tface, style));
 			painter.TextSize = DrawContext.scale(size);
 			return (painter.MeasureText(str) / DrawContext.pixelDensity, size);
 		}
 
-		public static double getBaselineOffset(Font.TypeFace tface, Font.TypeStyle style, int size)
+		public static double getBaselineOffset(FXCore.Font.TypeFace tface, FXCore.Font.TypeStyle style, int size)
 		{
 			painter.SetTypeface(TypefaceFactory.getTypeface(tface, style));
 			painter.TextSize = size;
@@ -88,7 +89,7 @@ namespace FXFront.Droid
 
 	public struct TypefaceFactory
 	{
-		public static Typeface getTypeface(Font.TypeFace typeFace, Font.TypeStyle typeStyle)
+		public static Typeface getTypeface(FXCore.Font.TypeFace typeFace, FXCore.Font.TypeStyle typeStyle)
 		{
 			var fontFile = Font.fontFile(typeFace, typeStyle);
 			Typeface typeface;
@@ -116,27 +117,27 @@ namespace FXFront.Droid
 		{
 			switch (fontFile)
 			{
-				case FontFile.FreeSerif:
+				case FontFile.freeSerifRegular:
 					return "FreeSerif.ttf";
-				case FontFile.FreeSerifBold:
+				case FontFile.freeSerifBold:
 					return "FreeSerifBold.ttf";
-				case FontFile.FreeSerifItalic:
+				case FontFile.freeSerifItalic:
 					return "FreeSerifItalic.ttf";
-				case FontFile.FreeSerifBoldItalic:
+				case FontFile.freeSerifBoldItalic:
 					return "FreeSerifBoldItalic.ttf";
-				case FontFile.TinosRegular:
+				case FontFile.tinosRegular:
 					return "TinosRegular.ttf";
-				case FontFile.TinosItalic:
+				case FontFile.tinosItalic:
 					return "TinosItalic.ttf";
-				case FontFile.RobotoRegular:
+				case FontFile.robotoRegular:
 					return "RobotoRegular.ttf";
-				case FontFile.RobotoCondensedRegular:
+				case FontFile.robotoCondensedRegular:
 					return "RobotoCondensedRegular.ttf";
-				case FontFile.RobotoCondensedItalic:
+				case FontFile.robotoCondensedItalic:
 					return "RobotoCondensedItalic.ttf";
-				case FontFile.RobotoCondensedBold:
+				case FontFile.robotoCondensedBold:
 					return "RobotoCondensedBold.ttf";
-				case FontFile.MaterialIcons:
+				case FontFile.materialIcons:
 					return "MaterialIcons.ttf";
 			}
 			Assert.False();
@@ -187,7 +188,7 @@ namespace FXFront.Droid
 			strokePainter.SetStyle(Paint.Style.Stroke);
 		}
 
-		public void drawString(TextDisplay textDisplay, double x, double y, string text, Font.TypeFace typeFace, Font.TypeStyle typeStyle, int fsize, FXCore.StyleSpec.Color color)
+		public void drawString(TextDisplay textDisplay, double x, double y, string text, FXCore.Font.TypeFace typeFace, FXCore.Font.TypeStyle typeStyle, int fsize, FXCore.StyleSpec.Color color)
 		{
 			if (text == "+")
 			{
@@ -222,14 +223,14 @@ namespace FXFront.Droid
 				var point = points[index];
 				switch (point.pointType)
 				{
-					case Path.PointType.Line:
+					case Path.PointType.onPath:
 						path.LineTo(scale(point.x), scale(point.y));
 						break;
-					case Path.PointType.Quad:
+					case Path.PointType.quadControl:
 						if (index +1 < count)
 						{
 							var point2 = points[index + 1];
-							if (point2.pointType == Path.PointType.Line)
+							if (point2.pointType == Path.PointType.onPath)
 							{
 								++index;
 								path.QuadTo(scale(point.x), scale(point.y), scale(point2.x), scale(point2.y));

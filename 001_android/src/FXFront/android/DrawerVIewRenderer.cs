@@ -11,6 +11,7 @@ using Xamarin.Forms.Platform.Android;
 
 using FXCore;
 using Rect = FXCore.Rect;
+using Canvas = Android.Graphics.Canvas;
 
 namespace FXFront.Droid
 {
@@ -71,8 +72,8 @@ namespace FXFront.Droid
 		{
 			Console.WriteLine("MathContentViewer::onMeasure");
 			var size = drawerView.getMeaureSize();
-			int width = ResolveSizeAndState((int)size.width, widthMeasureSpec, 0);
-			int height = ResolveSizeAndState((int)size.height, heightMeasureSpec, 0);
+			int width = ResolveSizeAndState((int)DrawContext.scale(size.width), widthMeasureSpec, 0);
+			int height = ResolveSizeAndState((int)DrawContext.scale(size.height), heightMeasureSpec, 0);
 			SetMeasuredDimension(width, height);
 		}
 
@@ -139,8 +140,8 @@ namespace FXFront.Droid
 
 			public override bool OnSingleTapConfirmed(MotionEvent e)
 			{
-				float x = e.GetX();
-				float y = e.GetY();
+				double x = e.GetX() / DrawContext.pixelDensity;
+				double y = e.GetY() / DrawContext.pixelDensity;
 				Console.WriteLine("OnSingleTapConfirmed: " + x + ", " + y);
 				canvasView.onTap(x, y);
 				return true;

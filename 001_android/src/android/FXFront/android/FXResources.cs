@@ -77,22 +77,22 @@ namespace FXFront.Droid
 
 		static Dictionary<FontFile, string> fileNames = new Dictionary<FontFile, string>()
 		{
-			{ FontFile.FreeSerif, "FreeSerif.ttf" },
-			{ FontFile.FreeSerifBold, "FreeSerifBold.ttf" },
-			{ FontFile.FreeSerifItalic, "FreeSerifItalic.ttf" },
-			{ FontFile.FreeSerifBoldItalic, "FreeSerifBoldItalic.ttf" },
-			{ FontFile.TinosRegular, "TinosRegular.ttf" },
-			{ FontFile.TinosItalic, "TinosItalic.ttf" },
-			{ FontFile.RobotoRegular, "RobotoRegular.ttf" },
-			{ FontFile.RobotoCondensedRegular, "RobotoCondensedRegular.ttf" },
-			{ FontFile.RobotoCondensedItalic, "RobotoCondensedItalic.ttf" },
-			{ FontFile.RobotoCondensedBold, "RobotoCondensedBold.ttf" },
-			{ FontFile.MaterialIcons, "MaterialIcons.ttf" }
+			{ FontFile.freeSerifRegular, "FreeSerif.ttf" },
+			{ FontFile.freeSerifBold, "FreeSerifBold.ttf" },
+			{ FontFile.freeSerifItalic, "FreeSerifItalic.ttf" },
+			{ FontFile.freeSerifBoldItalic, "FreeSerifBoldItalic.ttf" },
+			{ FontFile.tinosRegular, "TinosRegular.ttf" },
+			{ FontFile.tinosItalic, "TinosItalic.ttf" },
+			{ FontFile.robotoRegular, "RobotoRegular.ttf" },
+			{ FontFile.robotoCondensedRegular, "RobotoCondensedRegular.ttf" },
+			{ FontFile.robotoCondensedItalic, "RobotoCondensedItalic.ttf" },
+			{ FontFile.robotoCondensedBold, "RobotoCondensedBold.ttf" },
+			{ FontFile.materialIcons, "MaterialIcons.ttf" }
 		};
 
-		public Stream fontFile(Font.TypeFace face, Font.TypeStyle style)
+		public System.IO.Stream fontFile(Font.TypeFace face, Font.TypeStyle style)
 		{
-			var fontFile = Font.fontFile(face, style);
+			var fontFile = FXFront.Font.fontFile(face, style);
 			if (fileNames.ContainsKey(fontFile))
 			{
 				var filename = fileNames[fontFile];
