@@ -199,6 +199,12 @@ namespace Xamarin.Forms
 			lock (gate) { timers.Add(new Timer { due = now + interval.TotalMilliseconds, interval = interval, callback = callback }); }
 		}
 
+		/** Forgets the queue and the timers (a new start of the app process). */
+		public static void reset()
+		{
+			lock (gate) { queue.Clear(); timers.Clear(); }
+		}
+
 		/** Runs what the main-thread queue holds now; true when anything ran. */
 		public static bool runQueue()
 		{

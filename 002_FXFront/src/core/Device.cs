@@ -31,6 +31,7 @@ namespace FXCore {
             solutionPlayXLargeFontSize = Product.solutionPlayXLargeFontSizeR * logicalToDeviceRatio;
             editorFontSize = Product.editorFontSizeR * logicalToDeviceRatio;
             templateViewFontSize = Product.templateViewFontSizeR * logicalToDeviceRatio;
+            normalFontSizeLogical = Product.normalFontSizeR;
         }
 
         // Timers

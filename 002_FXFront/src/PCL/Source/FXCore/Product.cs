@@ -516,7 +516,7 @@ namespace FXCore
                 var s = data.style;
                 var screenWidth = Platform.formFactor.width;
                 var scale = ((Device.isPhone) ? s.fontScaleRefScreenWidth.phone
-                                              : s.fontScaleRefScreenWidth.tablet) / screenWidth;
+                                              : s.fontScaleRefScreenWidth.tablet) / (double)screenWidth;
                 fontScale = scale;
                 normalFontSizeR = scale * s.fontSize.normal;
                 problemSetFontSizeR = scale * s.fontSize.problemSet;
