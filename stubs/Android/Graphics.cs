@@ -74,6 +74,8 @@ namespace Android.Graphics
 		public enum Config { Argb8888 }
 		public int Width { get; }
 		public int Height { get; }
+		/** What was drawn on the bitmap. */
+		public readonly List<DrawnItem> drawn = new List<DrawnItem>();
 		Bitmap(int width, int height) { Width = width; Height = height; }
 		public static Bitmap CreateBitmap(Android.Util.DisplayMetrics metrics, int width, int height, Config config) { return new Bitmap(width, height); }
 		public static Bitmap create(int width, int height) { return new Bitmap(width, height); }
@@ -106,10 +108,10 @@ namespace Android.Graphics
 	{
 		float dx, dy;
 		readonly Rect clip;
-		public readonly List<DrawnItem> drawn = new List<DrawnItem>();
+		public readonly List<DrawnItem> drawn;
 
-		public Canvas(Bitmap bitmap) { clip = new Rect(0, 0, bitmap.Width, bitmap.Height); }
-		public Canvas(int width, int height) { clip = new Rect(0, 0, width, height); }
+		public Canvas(Bitmap bitmap) { clip = new Rect(0, 0, bitmap.Width, bitmap.Height); drawn = bitmap.drawn; }
+		public Canvas(int width, int height) { clip = new Rect(0, 0, width, height); drawn = new List<DrawnItem>(); }
 
 		public Rect ClipBounds { get { return clip; } }
 		public void Translate(float x, float y) { dx += x; dy += y; }
@@ -120,7 +122,15 @@ namespace Android.Graphics
 		}
 
 		public void DrawPath(Path path, Paint paint) { drawn.Add(new DrawnItem { kind = "path", x = dx, y = dy, color = paint.Color }); }
-		public void DrawBitmap(Bitmap bitmap, Rect src, Rect dst, Paint paint) { drawn.Add(new DrawnItem { kind = "bitmap", x = dst.Left, y = dst.Top }); }
-		public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { drawn.Add(new DrawnItem { kind = "bitmap", x = left + dx, y = top + dy }); }
+		public void DrawBitmap(Bitmap bitmap, Rect src, Rect dst, Paint paint) { drawBitmap(bitmap, dst.Left - src.Left + dx, dst.Top - src.Top + dy); }
+		public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { drawBitmap(bitmap, left + dx, top + dy); }
+
+		/** The bitmap, and what was drawn on it, moved to where it is drawn. */
+		void drawBitmap(Bitmap bitmap, float x, float y)
+		{
+			drawn.Add(new DrawnItem { kind = "bitmap", x = x, y = y });
+			foreach (var item in bitmap.drawn)
+				drawn.Add(new DrawnItem { kind = item.kind, text = item.text, x = item.x + x, y = item.y + y, size = item.size, color = item.color });
+		}
 	}
 }

@@ -49,19 +49,25 @@ namespace FXFront.Host
 			var launcher = this.appAssembly.GetTypes().First(t => t.GetCustomAttribute<global::Android.App.ActivityAttribute>()?.MainLauncher == true);
 			activity = (global::Android.App.Activity)Activator.CreateInstance(launcher);
 			activity.performCreate(null);
-			navigation.Layout(new Rectangle(0, 0, widthDp, heightDp));
+			settle();
 			currentPage.sendAppearing();
 			settle();
 		}
 
-		/** Runs the main-thread queue and whatever timers are due now. */
-		public void settle() { Device.advance(0); }
+		/** Runs the main-thread queue and whatever timers are due now; turns the screen as the activity asks. */
+		public void settle()
+		{
+			Device.advance(0);
+			bool landscape = activity.RequestedOrientation == global::Android.Content.PM.ScreenOrientation.Landscape;
+			navigation.Layout(landscape ? new Rectangle(0, 0, heightDp, widthDp) : new Rectangle(0, 0, widthDp, heightDp));
+		}
 
 		/** Moves virtual time on; meanwhile gives network replies a moment of real time to arrive. */
 		public void wait(double milliseconds)
 		{
 			for (int i = 0; i < 30 && !Device.runQueue(); i++) Thread.Sleep(10);
 			Device.advance(milliseconds);
+			settle();
 		}
 
 		IVisualElementRenderer rendererFor(VisualElement element)
@@ -180,7 +186,7 @@ namespace FXFront.Host
 					text.AppendLine(taps.Count > 0 ? number("tap: " + label.Text, () => taps.ForEach(t => t.sendTapped(label))) : "  " + label.Text);
 					return;
 				case Button button:
-					text.AppendLine(number("button " + button.Text, button.sendClicked));
+					text.AppendLine(number("button " + printable(button.Text), button.sendClicked));
 					return;
 				case global::Xamarin.Forms.Image image when taps.Count > 0:
 					text.AppendLine(number("tap: image " + image.Source?.resourceName, () => taps.ForEach(t => t.sendTapped(image))));
@@ -203,6 +209,20 @@ namespace FXFront.Host
 			if (taps.Count > 0 && element is View view) text.AppendLine(number("tap: " + element.GetType().Name, () => taps.ForEach(t => t.sendTapped(view))));
 		}
 
+		/** Icon-font characters (private use) shown as their code. */
+		static string printable(string s)
+		{
+			var b = new StringBuilder();
+			foreach (char c in s ?? "") b.Append(c >= 0xE000 && c <= 0xF8FF ? "U+" + ((int)c).ToString("X4") : c.ToString());
+			return b.ToString();
+		}
+
+		/** A colour other than black, as /rrggbb after the string. */
+		static string colour(global::Android.Graphics.Color c)
+		{
+			return c.R == 0 && c.G == 0 && c.B == 0 ? "" : "/" + c.R.ToString("x2") + c.G.ToString("x2") + c.B.ToString("x2");
+		}
+
 		/** Draws the view through its renderer onto a recording canvas, and lists the strings drawn. */
 		void draw(DrawerView drawer, StringBuilder text)
 		{
@@ -213,11 +233,12 @@ namespace FXFront.Host
 			native.Draw(canvas);
 			var (ox, oy) = screenPosition(drawer);
 			var strings = canvas.drawn.Where(d => d.kind == "text")
-				.Select(d => (x: ox + d.x / density, y: oy + d.y / density, d.text))
+				.Select(d => (x: ox + d.x / density, y: oy + d.y / density, d.text, colour: colour(d.color)))
 				.OrderBy(d => Math.Round(d.y)).ThenBy(d => d.x).ToList();
+			text.AppendLine("  (" + canvas.drawn.Count(d => d.kind != "text") + " shapes drawn)");
 			foreach (var line in strings.GroupBy(d => Math.Round(d.y)))
 			{
-				text.AppendLine("  y=" + line.Key.ToString(culture) + ": " + string.Join(" ", line.Select(d => "\"" + d.text + "\"@" + Math.Round(d.x).ToString(culture))));
+				text.AppendLine("  y=" + line.Key.ToString(culture) + ": " + string.Join(" ", line.Select(d => "\"" + d.text + "\"@" + Math.Round(d.x).ToString(culture) + d.colour)));
 			}
 		}
 	}

@@ -107,6 +107,7 @@ namespace Xamarin.Forms
 		protected override void OnSizeAllocated(double width, double height)
 		{
 			foreach (var page in stack) page.Layout(new Rectangle(0, 0, width, height));
+			foreach (var page in modals) page.Layout(new Rectangle(0, 0, width, height));
 		}
 
 		public Task PushAsync(Page page) { return PushAsync(page, true); }
