@@ -37,7 +37,7 @@ namespace Android.Views
 		public event EventHandler<GenericMotionEventArgs> GenericMotion;
 		public int MeasuredWidth { get; private set; }
 		public int MeasuredHeight { get; private set; }
-		public bool invalidated { get; set; }
+		public bool invalidated { get; set; } = true;
 
 		public View(Android.Content.Context context) { }
 

@@ -41,6 +41,7 @@ namespace FXFront.Host
 			global::Android.App.Application.Context = new global::Android.App.Application("com.fxfront.droid", metrics, Path.Combine(AppContext.BaseDirectory, "Assets"));
 			Device.Idiom = TargetIdiom.Phone;
 			Device.reset();
+			Device.frame = drawInvalidated;
 			Page.openAlerts.Clear();
 			foreach (ExportRendererAttribute export in this.appAssembly.GetCustomAttributes<ExportRendererAttribute>())
 			{
@@ -221,6 +222,16 @@ namespace FXFront.Host
 		static string colour(global::Android.Graphics.Color c)
 		{
 			return c.R == 0 && c.G == 0 && c.B == 0 ? "" : "/" + c.R.ToString("x2") + c.G.ToString("x2") + c.B.ToString("x2");
+		}
+
+		/** Android's next frame: each invalidated view that is on the screen draws itself. */
+		void drawInvalidated()
+		{
+			foreach (var drawer in elements(currentPage).OfType<DrawerView>())
+			{
+				var native = rendererFor(drawer)?.nativeView;
+				if (native != null && native.invalidated) native.Draw(new global::Android.Graphics.Canvas(Math.Max(1, (int)(drawer.Width * density)), Math.Max(1, (int)(drawer.Height * density))));
+			}
 		}
 
 		/** Draws the view through its renderer onto a recording canvas, and lists the strings drawn. */

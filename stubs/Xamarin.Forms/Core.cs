@@ -1,6 +1,6 @@
 // Stand-in for Xamarin.Forms (not served by any registry here): the element tree, bindings,
 // navigation, alerts and the Device timers/main-thread queue, only as far as FXFront calls them.
-// The host (stubs/Host) drives the queue and the timers in virtual time.
+// The host (stubs/Host) drives the queue and the timers when it waits.
 using System;
 using System.Collections;
 using System.Collections.Generic;

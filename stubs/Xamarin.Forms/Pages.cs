@@ -173,7 +173,7 @@ namespace Xamarin.Forms
 
 	public enum TargetIdiom { Unsupported, Phone, Tablet, Desktop }
 
-	/** Device: the main-thread queue and the timers, run by the host in virtual time. */
+	/** Device: the main-thread queue and the timers, run by the host when it waits. */
 	public static class Device
 	{
 		public const string Android = "Android";
@@ -187,8 +187,16 @@ namespace Xamarin.Forms
 		static readonly Queue<Action> queue = new Queue<Action>();
 		static readonly List<Timer> timers = new List<Timer>();
 
-		/** Virtual time in milliseconds. */
+		/** What the platform does between two timer ticks: draws the invalidated views (set by the host). */
+		public static Action frame;
+
+		/**
+		 Time in milliseconds. It moves only when the host waits, and then no faster than the wall clock,
+		 since the app's animation measures its frames with the wall clock.
+		 */
 		public static double now { get; private set; }
+		static readonly System.Diagnostics.Stopwatch clock = System.Diagnostics.Stopwatch.StartNew();
+		static double clockBase;
 
 		public static void BeginInvokeOnMainThread(Action action)
 		{
@@ -219,10 +227,11 @@ namespace Xamarin.Forms
 			}
 		}
 
-		/** Moves virtual time on by the given milliseconds, firing the timers that fall due. */
+		/** Moves time on by the given milliseconds, firing the timers that fall due. */
 		public static void advance(double milliseconds)
 		{
 			double end = now + milliseconds;
+			clockBase = clock.Elapsed.TotalMilliseconds - now;
 			runQueue();
 			while (true)
 			{
@@ -237,14 +246,18 @@ namespace Xamarin.Forms
 					timers.Remove(next);
 				}
 				now = Math.Max(now, next.due);
+				int ahead = (int)(now - (clock.Elapsed.TotalMilliseconds - clockBase));
+				if (ahead > 0) System.Threading.Thread.Sleep(ahead);
 				if (next.callback())
 				{
 					next.due = now + Math.Max(1, next.interval.TotalMilliseconds);
 					lock (gate) { timers.Add(next); }
 				}
 				runQueue();
+				frame?.Invoke();
 			}
 			now = end;
+			clockBase = clock.Elapsed.TotalMilliseconds - now;
 			runQueue();
 		}
 	}
