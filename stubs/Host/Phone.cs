@@ -61,6 +61,7 @@ namespace FXFront.Host
 			Device.advance(0);
 			bool landscape = activity.RequestedOrientation == global::Android.Content.PM.ScreenOrientation.Landscape;
 			navigation.Layout(landscape ? new Rectangle(0, 0, heightDp, widthDp) : new Rectangle(0, 0, widthDp, heightDp));
+			drawInvalidated();
 		}
 
 		/** Moves virtual time on; meanwhile gives network replies a moment of real time to arrive. */
@@ -157,7 +158,8 @@ namespace FXFront.Host
 			tappables.Clear();
 			var text = new StringBuilder();
 			var page = currentPage;
-			text.AppendLine("== " + (page.Title ?? "") + " ==");
+			text.AppendLine("== " + (page.Title ?? "") + " ==" + (activity.RequestedOrientation == global::Android.Content.PM.ScreenOrientation.Landscape ? " (landscape)" : "")
+				+ (activity.Window.flags.HasFlag(global::Android.Views.WindowManagerFlags.Fullscreen) ? " (no status bar)" : ""));
 			foreach (var item in page.ToolbarItems)
 			{
 				var it = item;
@@ -191,6 +193,9 @@ namespace FXFront.Host
 					return;
 				case global::Xamarin.Forms.Image image when taps.Count > 0:
 					text.AppendLine(number("tap: image " + image.Source?.resourceName, () => taps.ForEach(t => t.sendTapped(image))));
+					return;
+				case Slider slider:
+					text.AppendLine("  slider " + slider.Value.ToString(culture) + " (" + slider.Minimum.ToString(culture) + ".." + slider.Maximum.ToString(culture) + ")");
 					return;
 				case ActivityIndicator busy:
 					if (busy.IsRunning) text.AppendLine("  (busy)");

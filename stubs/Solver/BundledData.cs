@@ -65,7 +65,7 @@ namespace FXFront.Solver
 					sol.u16(p + 1).write(w.solution(
 						w.problemText(equationCommand, new[] { problem.expression },
 							w.paragraph(w.inlineText("Solve the equation.")), w.blockExpression(problem.expression)),
-						problem.steps.ConvertAll(step => w.blockExpression(step)),
+						problem.steps.ConvertAll(step => w.docObject(0x5022, style: FormatWriter.modelTags(0x6870), children: step)),
 						w.blockExpression(problem.answer)));
 					sindex.i32(chapter).i32(sectionIndex).i32(p + 1).i32(offset).i32(sol.length - offset);
 				}
