@@ -189,12 +189,18 @@ namespace Xamarin.Forms
 		public StackOrientation Orientation { get; set; }
 		public double Spacing { get; set; } = 6;
 
+		/** Children one under another: each takes the height it asks for, the others share what is left. */
 		protected override void LayoutChildren(double x, double y, double width, double height)
 		{
+			var shown = new List<View>(Children).FindAll(c => c.IsVisible);
+			double asked = 0;
+			int free = 0;
+			foreach (var child in shown) { if (child.HeightRequest >= 0) asked += child.HeightRequest; else free++; }
+			double share = free > 0 ? Math.Max(0, height - asked) / free : 0;
 			double offset = 0;
-			foreach (var child in Children)
+			foreach (var child in shown)
 			{
-				double h = child.HeightRequest >= 0 ? child.HeightRequest : height - offset;
+				double h = child.HeightRequest >= 0 ? child.HeightRequest : share;
 				child.Layout(new Rectangle(0, offset, width, h));
 				offset += h;
 			}
@@ -255,9 +261,12 @@ namespace Xamarin.Forms
 			content.Layout(new Rectangle(0, 0, w, h));
 		}
 
+		/** Scrolls as far as the content reaches. */
 		public Task ScrollToAsync(double x, double y, bool animated)
 		{
-			ScrollX = x; ScrollY = y;
+			double w = content == null ? 0 : content.Width, h = content == null ? 0 : content.Height;
+			ScrollX = Math.Max(0, Math.Min(x, w - Width));
+			ScrollY = Math.Max(0, Math.Min(y, h - Height));
 			return Task.CompletedTask;
 		}
 	}

@@ -172,6 +172,8 @@ namespace FXCore
                     case Image.Id.buttonMatrix3x3: return EditMatrix.make(3, 3);
                 }
             }
+            if (this == MathKey.LogKey) return new EditLog();
+            if (this == MathKey.LimKey) return new EditLim(new EditTermRun());
 
             Assert.DebugFalse();
             return null;
