@@ -29,19 +29,36 @@ namespace FXFront.Tests
 		readonly dynamic phone;
 		public readonly string data;
 
-		public TestApp(string data = null, Action<Assembly> beforeStart = null)
+		public TestApp(string data = null)
 		{
+			// The app's main thread has no synchronization context (as in the host): continuations run inline,
+			// and an alert left open does not hold the test runner, which waits for async void work.
+			System.Threading.SynchronizationContext.SetSynchronizationContext(null);
 			this.data = data ?? Path.Combine(Path.GetTempPath(), "fxfront-test-" + Guid.NewGuid().ToString("N"));
 			var host = process.LoadFromAssemblyName(new AssemblyName("Host"));
-			beforeStart?.Invoke(process.LoadFromAssemblyName(new AssemblyName("Billing")));
 			phone = Activator.CreateInstance(host.GetType("FXFront.Host.Phone"), this.data, null);
 		}
 
-		/** The test's own call to the billing stand-in: marks the product purchased. */
-		public static void markPurchased(Assembly billing, string productId)
+		/** The test's own call to the billing stand-in of this app: marks the product purchased. */
+		public void markPurchased(string productId)
 		{
-			billing.GetType("Billing.BillingService").GetMethod("markPurchased").Invoke(null, new object[] { productId });
+			process.LoadFromAssemblyName(new AssemblyName("Billing")).GetType("Billing.BillingService").GetMethod("markPurchased").Invoke(null, new object[] { productId });
 		}
+
+		/** A static property of the app's own code, read in the app's process. */
+		public object appStatic(string type, string property)
+		{
+			return process.LoadFromAssemblyName(new AssemblyName("FXFront")).GetType(type).GetProperty(property).GetValue(null);
+		}
+
+		/** Taps the key (or other tappable) whose label is exactly the text. */
+		public bool key(string text)
+		{
+			var line = screen().Split('\n').FirstOrDefault(l => Regex.IsMatch(l, @"^\[\d+\] tap: " + Regex.Escape(text) + "$"));
+			return line != null && tap(int.Parse(line.Substring(1, line.IndexOf(']') - 1)));
+		}
+
+		public bool keys(params string[] texts) { return texts.All(key); }
 
 		public string screen() { return phone.screen(); }
 		public bool tap(int n) { return phone.tap(n); }

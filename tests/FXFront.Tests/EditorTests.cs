@@ -1,0 +1,80 @@
+using System;
+using System.IO;
+using System.Linq;
+using FXFront.Solver;
+using Xunit;
+using Assert = Xunit.Assert;
+
+namespace FXFront.Tests
+{
+	public class EditorTests
+	{
+		public static TestApp newProblemEditor(string data = null)
+		{
+			var app = new TestApp(data);
+			app.tap("toolbar Edit");
+			if (app.screen().Contains("You can solve upto 5 problems for free")) app.alert("OK");
+			return app;
+		}
+
+		public static bool waitFor(TestApp app, Func<bool> done, int ms = 5000)
+		{
+			for (int t = 0; t < ms && !done(); t += 250) app.wait(250);
+			return done();
+		}
+
+		public static SolverServer startSolver()
+		{
+			return SolverServer.start(File.ReadAllText(SolverServer.defaultProductInfo));
+		}
+
+		[Fact]
+		public void keysTypeAProblemThatSolvesAsItsRequestText()
+		{
+			var app = newProblemEditor();
+			Assert.True(app.keys("x", "xⁿ", "2", "▶", "−", "1", "=", "0"));
+			Assert.Contains("x−1=0", string.Concat(app.drawn()));
+			Assert.Contains("2", app.drawn());
+
+			Assert.True(app.keys("⌫", "5", "undo"));                     // backspace, a term, undo it
+			Assert.Equal("2x−1=", string.Concat(app.drawn()));
+			Assert.True(app.keys("0"));
+
+			using (startSolver())
+			{
+				app.key("SOLVE");
+				Assert.True(waitFor(app, () => app.drawn().Contains("Solution")));
+			}
+			Assert.Equal("(list (list (equal (sum (power x 2) -1) 0)))", string.Concat(app.drawn().TakeWhile(l => l != "Solution")));
+		}
+
+		[Fact]
+		public void anIncompleteLineIsRefusedWithItsDialog()
+		{
+			var app = newProblemEditor();
+			app.keys("x", "×");
+			app.key("SOLVE");
+			Assert.Contains("ALERT Incomplete expression: Complete the missing terms, then retry to solve the problem.", app.screen());
+		}
+
+		[Fact]
+		public void newLineAndTheFunctionKeysMakeTheirTerms()
+		{
+			var app = newProblemEditor();
+			app.keys("x", "↵", "f(x)", "log", "lim");
+			var lines = app.drawn();
+			Assert.Contains("x", lines);
+			Assert.Contains(lines, l => l.Contains("log") && l.Contains("lim"));
+		}
+
+		[Fact]
+		public void editOnAProblemPageOpensTheEditorFilledFromTheProblem()
+		{
+			var app = TestApp.openProblem();
+			app.tap("toolbar Edit");
+			app.alert("OK");
+			Assert.Contains("2×x+1=7", app.drawn());
+			Assert.Contains("tap: SOLVE", app.screen());
+		}
+	}
+}
