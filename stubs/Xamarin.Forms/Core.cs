@@ -161,7 +161,9 @@ namespace Xamarin.Forms
 	{
 		readonly Element owner;
 		public ElementList(Element owner) { this.owner = owner; }
-		protected override void InsertItem(int index, T item) { item.Parent = owner; item.BindingContext = owner.BindingContext; base.InsertItem(index, item); }
+		protected override void InsertItem(int index, T item) { item.Parent = owner; item.BindingContext = owner.BindingContext; base.InsertItem(index, item); relayout(); }
+		protected override void RemoveItem(int index) { base.RemoveItem(index); relayout(); }
+		void relayout() { if (owner is Layout layout && layout.Width >= 0) layout.relayout(); }
 	}
 
 	public abstract class Layout<T> : Layout where T : View
