@@ -68,6 +68,28 @@ namespace FXFront.Tests
 		}
 
 		[Fact]
+		public void aTouchPlacesTheCursor()
+		{
+			var app = newProblemEditor();
+			app.keys("x", "=", "1");
+			Assert.True(app.touch(140, 150));                            // before the x
+			app.key("3");
+			Assert.Equal("3x=1", string.Concat(app.drawn()));
+		}
+
+		[Fact]
+		public void afterFiveSolvedProblemsTheEditorAsksForThePremiumPack()
+		{
+			var data = Path.Combine(Path.GetTempPath(), "fxfront-test-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(data);
+			File.WriteAllText(Path.Combine(data, "FXFrontKeychain.prefs"), "key_session_sequence=3\nkey_solved_count=5\n");
+			var app = new TestApp(data);
+			app.tap("toolbar Edit");
+			Assert.Contains("To continue solve your problem by the problem solving server, need FXFront premium pack.", app.screen());
+			Assert.DoesNotContain("tap: SOLVE", app.screen());
+		}
+
+		[Fact]
 		public void editOnAProblemPageOpensTheEditorFilledFromTheProblem()
 		{
 			var app = TestApp.openProblem();
