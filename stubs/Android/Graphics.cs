@@ -122,7 +122,11 @@ namespace Android.Graphics
 		}
 
 		public void DrawPath(Path path, Paint paint) { drawn.Add(new DrawnItem { kind = "path", x = dx, y = dy, color = paint.Color }); }
-		public void DrawBitmap(Bitmap bitmap, Rect src, Rect dst, Paint paint) { drawBitmap(bitmap, dst.Left - src.Left + dx, dst.Top - src.Top + dy); }
+		public void DrawBitmap(Bitmap bitmap, Rect src, Rect dst, Paint paint)
+		{
+			drawn.Add(new DrawnItem { kind = "image", x = dst.Left + dx, y = dst.Top + dy, size = dst.Bottom - dst.Top });
+			drawBitmap(bitmap, dst.Left - src.Left + dx, dst.Top - src.Top + dy);
+		}
 		public void DrawBitmap(Bitmap bitmap, float left, float top, Paint paint) { drawBitmap(bitmap, left + dx, top + dy); }
 
 		/** The bitmap, and what was drawn on it, moved to where it is drawn. */

@@ -248,8 +248,9 @@ namespace FXFront.Host
 			var canvas = new global::Android.Graphics.Canvas(Math.Max(1, native.MeasuredWidth), Math.Max(1, native.MeasuredHeight));
 			native.Draw(canvas);
 			var (ox, oy) = screenPosition(drawer);
-			var strings = canvas.drawn.Where(d => d.kind == "text")
-				.Select(d => (x: ox + d.x / density, y: oy + d.y / density, d.text, colour: colour(d.color)))
+			var strings = canvas.drawn.Where(d => d.kind == "text" || d.kind == "image")
+				.Select(d => d.kind == "image" ? (x: ox + d.x / density, y: oy + (d.y + d.size) / density, text: "[image]", colour: "")
+					: (x: ox + d.x / density, y: oy + d.y / density, d.text, colour: colour(d.color)))
 				.OrderBy(d => Math.Round(d.y)).ThenBy(d => d.x).ToList();
 			text.AppendLine("  (" + canvas.drawn.Count(d => d.kind != "text") + " shapes drawn)");
 			foreach (var line in strings.GroupBy(d => Math.Round(d.y)))

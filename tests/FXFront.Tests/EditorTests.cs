@@ -37,7 +37,7 @@ namespace FXFront.Tests
 			Assert.Contains("2", app.drawn());
 
 			Assert.True(app.keys("⌫", "5", "undo"));                     // backspace, a term, undo it
-			Assert.Equal("2x−1=", string.Concat(app.drawn()));
+			Assert.Equal("2x−1=[image]", string.Concat(app.drawn()));
 			Assert.True(app.keys("0"));
 
 			using (startSolver())
@@ -58,13 +58,22 @@ namespace FXFront.Tests
 		}
 
 		[Fact]
-		public void newLineAndTheFunctionKeysMakeTheirTerms()
+		public void newLineAddsALineAndTheDeleteLineButtonRemovesIt()
 		{
 			var app = newProblemEditor();
-			app.keys("x", "↵", "f(x)", "log", "lim");
-			var lines = app.drawn();
-			Assert.Contains("x", lines);
-			Assert.Contains(lines, l => l.Contains("log") && l.Contains("lim"));
+			app.keys("x", "↵", "y");
+			Assert.Equal(new[] { "x", "y", "[image]" }, app.drawn());
+			var button = System.Text.RegularExpressions.Regex.Match(app.screen(), "y=([0-9.]+): \"\\[image\\]\"@([0-9]+)");
+			app.touch(double.Parse(button.Groups[2].Value) + 6, double.Parse(button.Groups[1].Value) - 6);
+			Assert.Equal(new[] { "x", "[image]" }, app.drawn());
+		}
+
+		[Fact]
+		public void theLogAndLimKeysMakeTheirTerms()
+		{
+			var app = newProblemEditor();
+			app.keys("f(x)", "log", "lim");
+			Assert.Contains(app.drawn(), l => l.Contains("log") && l.Contains("lim"));
 		}
 
 		[Fact]
@@ -74,7 +83,7 @@ namespace FXFront.Tests
 			app.keys("x", "=", "1");
 			Assert.True(app.touch(140, 150));                            // before the x
 			app.key("3");
-			Assert.Equal("3x=1", string.Concat(app.drawn()));
+			Assert.Equal("3x=1[image]", string.Concat(app.drawn()));
 		}
 
 		[Fact]
