@@ -23,6 +23,10 @@ namespace FXFront.Tests
 			Assert.StartsWith("==  == (landscape) (no status bar)", app.screen());
 			Assert.True(waitFor(app, () => count(app, "2×x+1=7") == 2));   // the problem text, then the first step
 			Assert.DoesNotContain("x=3", app.drawn());
+			app.tap("button U+E034");                                        // pause
+			app.wait(2500);
+			Assert.DoesNotContain("2×x=6", app.drawn());
+			app.tap("button U+E037");                                        // play on
 			Assert.True(waitFor(app, () => app.drawn().Contains("2×x=6")));
 			Assert.True(waitFor(app, () => app.drawn().Contains("x=3")));
 			app.wait(1500);                                                  // the last pause: play done

@@ -1,4 +1,8 @@
+using System;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Threading.Tasks;
 using Xunit;
 using Assert = Xunit.Assert;
 using static FXFront.Tests.EditorTests;
@@ -24,6 +28,53 @@ namespace FXFront.Tests
 			again.tap("toolbar Edit");
 			Assert.DoesNotContain("ALERT", again.screen());              // no first-use alert once a problem is solved
 			Assert.Contains("tap: SOLVE", again.screen());
+		}
+
+		/** A server at the solver's address that answers every request with the given bytes. */
+		sealed class Replying : IDisposable
+		{
+			readonly HttpListener listener = new HttpListener();
+			public Replying(byte[] reply)
+			{
+				listener.Prefixes.Add("http://127.0.0.1:8431/");
+				listener.Start();
+				Task.Run(async () =>
+				{
+					try
+					{
+						while (true)
+						{
+							var context = await listener.GetContextAsync();
+							context.Response.OutputStream.Write(reply, 0, reply.Length);
+							context.Response.Close();
+						}
+					}
+					catch (Exception) { }
+				});
+			}
+			public void Dispose() { listener.Close(); }
+		}
+
+		[Fact]
+		public void anInputErrorAndAReplyThatIsNoSolverResponseShowTheirDialogs()
+		{
+			var cases = new[]
+			{
+				(new byte[] { 0xA3, 0x0B, 0xCC, 0x76, 0x03, 0x01 }, "Problem sovler failed in understanding the input problem. Check the input in editor!"),
+				(Encoding.ASCII.GetBytes("<html>busy</html>"), "Server failed. Maybe this problem is unsolveable, try another problem")
+			};
+			foreach (var (reply, dialog) in cases)
+			{
+				var app = newProblemEditor();
+				app.keys("x", "=", "1");
+				using (new Replying(reply))
+				{
+					app.key("SOLVE");
+					Assert.True(waitFor(app, () => app.screen().Contains("ALERT")));
+				}
+				Assert.Contains(dialog, app.screen());
+				Assert.Contains("tap: SOLVE", app.screen());                 // still in the editor
+			}
 		}
 
 		[Fact]
