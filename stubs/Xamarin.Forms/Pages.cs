@@ -112,36 +112,24 @@ namespace Xamarin.Forms
 
 		public Task PushAsync(Page page) { return PushAsync(page, true); }
 
-		public Task PushAsync(Page page, bool animated)
+		public Task PushAsync(Page page, bool animated) { return push(stack, page); }
+		public Task<Page> PopAsync() { return pop(stack); }
+		public Task PushModalAsync(Page page, bool animated = true) { return push(modals, page); }
+		public Task<Page> PopModalAsync() { return pop(modals); }
+
+		Task push(List<Page> pages, Page page)
 		{
 			CurrentPage.sendDisappearing();
-			stack.Add(page);
+			pages.Add(page);
 			show(page);
 			return Task.CompletedTask;
 		}
 
-		public Task<Page> PopAsync()
+		Task<Page> pop(List<Page> pages)
 		{
-			var page = stack[stack.Count - 1];
+			var page = pages[pages.Count - 1];
 			page.sendDisappearing();
-			stack.RemoveAt(stack.Count - 1);
-			CurrentPage.sendAppearing();
-			return Task.FromResult(page);
-		}
-
-		public Task PushModalAsync(Page page, bool animated = true)
-		{
-			CurrentPage.sendDisappearing();
-			modals.Add(page);
-			show(page);
-			return Task.CompletedTask;
-		}
-
-		public Task<Page> PopModalAsync()
-		{
-			var page = modals[modals.Count - 1];
-			page.sendDisappearing();
-			modals.RemoveAt(modals.Count - 1);
+			pages.RemoveAt(pages.Count - 1);
 			CurrentPage.sendAppearing();
 			return Task.FromResult(page);
 		}

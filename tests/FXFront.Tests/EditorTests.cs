@@ -17,12 +17,6 @@ namespace FXFront.Tests
 			return app;
 		}
 
-		public static bool waitFor(TestApp app, Func<bool> done, int ms = 5000)
-		{
-			for (int t = 0; t < ms && !done(); t += 250) app.wait(250);
-			return done();
-		}
-
 		public static SolverServer startSolver()
 		{
 			return SolverServer.start(File.ReadAllText(SolverServer.defaultProductInfo));
@@ -43,7 +37,7 @@ namespace FXFront.Tests
 			using (startSolver())
 			{
 				app.key("SOLVE");
-				Assert.True(waitFor(app, () => app.drawn().Contains("Solution")));
+				Assert.True(app.waitFor(() => app.drawn().Contains("Solution")));
 			}
 			Assert.Equal("(list (list (equal (sum (power x 2) -1) 0)))", string.Concat(app.drawn().TakeWhile(l => l != "Solution")));
 		}

@@ -7,12 +7,6 @@ namespace FXFront.Tests
 {
 	public class PlayTests
 	{
-		static bool waitFor(TestApp app, Func<bool> done, int ms = 10000)
-		{
-			for (int t = 0; t < ms && !done(); t += 250) app.wait(250);
-			return done();
-		}
-
 		static int count(TestApp app, string line) { return app.drawn().Count(l => l == line); }
 
 		[Fact]
@@ -21,14 +15,14 @@ namespace FXFront.Tests
 			var app = TestApp.openProblem();
 			app.tap("toolbar Play");
 			Assert.StartsWith("==  == (landscape) (no status bar)", app.screen());
-			Assert.True(waitFor(app, () => count(app, "2×x+1=7") == 2));   // the problem text, then the first step
+			Assert.True(app.waitFor(() => count(app, "2×x+1=7") == 2, 10000));   // the problem text, then the first step
 			Assert.DoesNotContain("x=3", app.drawn());
 			app.tap("button U+E034");                                        // pause
 			app.wait(2500);
 			Assert.DoesNotContain("2×x=6", app.drawn());
 			app.tap("button U+E037");                                        // play on
-			Assert.True(waitFor(app, () => app.drawn().Contains("2×x=6")));
-			Assert.True(waitFor(app, () => app.drawn().Contains("x=3")));
+			Assert.True(app.waitFor(() => app.drawn().Contains("2×x=6"), 10000));
+			Assert.True(app.waitFor(() => app.drawn().Contains("x=3"), 10000));
 			app.wait(1500);                                                  // the last pause: play done
 
 			app.tap("button U+E5DC");                                        // step back
@@ -55,7 +49,7 @@ namespace FXFront.Tests
 			var app = TestApp.openProblem();
 			app.touch(60, 265);                                              // the step 2x = 6
 			app.tap("toolbar Play");
-			Assert.True(waitFor(app, () => app.drawn().Contains("2×x=6")));
+			Assert.True(app.waitFor(() => app.drawn().Contains("2×x=6"), 10000));
 			Assert.DoesNotContain("2×x+1=7", app.drawn());
 			Assert.DoesNotContain("x=3", app.drawn());
 		}

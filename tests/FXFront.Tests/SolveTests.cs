@@ -19,7 +19,7 @@ namespace FXFront.Tests
 			using (startSolver())
 			{
 				app.key("SOLVE");
-				Assert.True(waitFor(app, () => app.drawn().Contains("Solution")));
+				Assert.True(app.waitFor(() => app.drawn().Contains("Solution")));
 			}
 			Assert.Contains("toolbar Play", app.screen());
 			Assert.Equal(1, (int)((dynamic)app.appStatic("FXCore.UserAccount", "accountManager")).solvedProblemCount);
@@ -70,7 +70,7 @@ namespace FXFront.Tests
 				using (new Replying(reply))
 				{
 					app.key("SOLVE");
-					Assert.True(waitFor(app, () => app.screen().Contains("ALERT")));
+					Assert.True(app.waitFor(() => app.screen().Contains("ALERT")));
 				}
 				Assert.Contains(dialog, app.screen());
 				Assert.Contains("tap: SOLVE", app.screen());                 // still in the editor
@@ -84,7 +84,7 @@ namespace FXFront.Tests
 			app.keys("x", "=", "1");
 			app.key("SOLVE");
 			Assert.Contains("(busy)", app.screen());
-			Assert.True(waitFor(app, () => app.screen().Contains("ALERT")));
+			Assert.True(app.waitFor(() => app.screen().Contains("ALERT")));
 			Assert.Contains("ALERT FXFront: Connection failed. Check network connection", app.screen());
 			Assert.DoesNotContain("(busy)", app.screen());
 		}

@@ -52,11 +52,7 @@ namespace FXFront.Tests
 		}
 
 		/** Taps the key (or other tappable) whose label is exactly the text. */
-		public bool key(string text)
-		{
-			var line = screen().Split('\n').FirstOrDefault(l => Regex.IsMatch(l, @"^\[\d+\] tap: " + Regex.Escape(text) + "$"));
-			return line != null && tap(int.Parse(line.Substring(1, line.IndexOf(']') - 1)));
-		}
+		public bool key(string text) { return tapMatching(@"^\[\d+\] tap: " + Regex.Escape(text) + "$"); }
 
 		public bool keys(params string[] texts) { return texts.All(key); }
 
@@ -69,10 +65,20 @@ namespace FXFront.Tests
 		public dynamic currentPage { get { return phone.currentPage; } }
 
 		/** Taps the numbered thing whose label contains the text. */
-		public bool tap(string label)
+		public bool tap(string label) { return tapMatching(@"^\[\d+\] .*" + Regex.Escape(label)); }
+
+		/** Taps the first numbered line of the screen that the pattern matches. */
+		bool tapMatching(string pattern)
 		{
-			var line = screen().Split('\n').FirstOrDefault(l => Regex.IsMatch(l, @"^\[\d+\] .*" + Regex.Escape(label)));
+			var line = screen().Split('\n').FirstOrDefault(l => Regex.IsMatch(l, pattern));
 			return line != null && tap(int.Parse(line.Substring(1, line.IndexOf(']') - 1)));
+		}
+
+		/** Waits, a quarter second at a time, until done or the time is up. */
+		public bool waitFor(Func<bool> done, int ms = 5000)
+		{
+			for (int t = 0; t < ms && !done(); t += 250) wait(250);
+			return done();
 		}
 
 		/** The drawn lines of the screen, each as its strings run together. */
