@@ -29,12 +29,16 @@ namespace FXFront.Droid
 			base.OnElementChanged(e);
 			if (e.OldElement != null)
 			{
+				if (view != null)
+				{
+					view.onDetach(e.OldElement);
+				}
 				view = null;
 			}
 			if (e.NewElement != null)
 			{
 				var drawerView = e.NewElement;
-				if (Control == null)
+				if (view == null)
 				{
 					Assert.Debug(view == null);
 					view = new CanvasView(drawerView);
