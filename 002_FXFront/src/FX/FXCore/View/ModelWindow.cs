@@ -239,7 +239,7 @@ namespace FXCore {
             return bwview;
         }
         public static BracketWrapperView left(ViewPane vpane, BracketView.BType lbracket) {
-            var bwview = new BracketWrapperView(vpane);
+            var bwview = new BracketWrapperView(vpane, (ViewModel)null);
             bwview.addLeftBracket(new BracketView(vpane, lbracket));
             return bwview;
         }
