@@ -62,7 +62,9 @@ namespace FXCore
 
 		public override Display cloneSelf()
 		{
-			return initClone (new ShapeDisplay (displayPane, shapeDefs, drawableOffset, fillColor));
+			return initClone (new ShapeDisplay (displayPane,
+					shapeDefs.Map<ShapeDef,ShapeDef>((sd) => new ShapeDef (sd.shape, sd.lineStyle, sd.fillColor)),
+					drawableOffset, fillColor));
 		}
 
 		public override Display initClone(Display clone)
