@@ -14,11 +14,11 @@ namespace FXCore {
 
 		///<summary address="Showto.Protocols.CanFocus.showFocus">コマンドフォーカス表示: targets で指定したモデルにフォーカスする</summary>
 		public static void showFocus(CharacterPlayer.PContext context, List<Model> targets) {
-			if (targets.Count==1) {
+			if (targets.Count>=1) {
 				var model=targets[0];
 				var fpane=context.playerFocusPane;
 				if (fpane!=null) {
-					if (fpane.focusViews.Count==1) {
+					if (targets.Count==1 && fpane.focusViews.Count==1) {
 						if (context.contentPane.viewModel(model)!=null) fpane.setFocusTarget(new Focus(model));
 					} else {
 						fpane.removeAllFocus();
