@@ -53,7 +53,7 @@ namespace FXCore
                 {
                     if (left != arg)
                     {
-                        return left.functor is Functor f && (f == MatrixAddFunctor.instance || f == MatrixScaleFunctor.instance || f == MatrixPowerFunctor.instance || f == MatrixInverseFunctor.instance);
+                        return arg.functor is Functor f && (f == MatrixAddFunctor.instance || f == MatrixScaleFunctor.instance || f == MatrixPowerFunctor.instance || f == MatrixInverseFunctor.instance);
                     }
                     else
                     {
