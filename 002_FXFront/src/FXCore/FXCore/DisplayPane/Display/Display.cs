@@ -53,6 +53,7 @@ namespace FXCore
 			if (displayPane.isDeletedDisplayRoot(this))	{ displayPane.removeDeletedDisplay(this) ; }
 
 			base.attachParent(_parent);
+			invalidateAbsolutePosition() ;
 
 			if (displayPane.isActiveDisplay(this)) { updatePositionOnActive() ; }
 		}
@@ -133,7 +134,7 @@ namespace FXCore
 		public Position? position { get { return __position ; } }
 		public bool invalidPosition => !__position.HasValue ;
 
-		public void resetPosition() { if (__position.HasValue) { __position = null ; } }
+		public void resetPosition() { if (__position.HasValue) { __position = null ; invalidateAbsolutePosition() ; } }
 		public virtual void setPosition(Position pos)
 		{
 			if (__position.HasValue) 
