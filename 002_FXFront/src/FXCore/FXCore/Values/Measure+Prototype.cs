@@ -209,7 +209,7 @@ namespace FXCore
 			public Font.Style? fontStyle { get; set; }
 			public Font.Style? fontStyleSpec { get { return fontStyle; } }
 			public Unit? widthBound { get; set; }
-			public Unit? widthBoundSpec { get; set; }
+			public Unit? widthBoundSpec { get { return widthBound; } set { widthBound = value; } }
 			public Composer.AlignSpec? align { get; set; }
 			public Composer.AlignSpec? alignSpec { get { return align; } }
 			public Composer.OverflowAlignSpec? overflowAlign { get; set; }
