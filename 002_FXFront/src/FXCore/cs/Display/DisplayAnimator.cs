@@ -371,6 +371,7 @@ namespace FXCore{
             
             public override void applyTransformation(Context context, double t){
                 targetDisplay.setTransparencyValue(1 - t);
+                setDirtyBound(context);
             }
             
             public override int normalDelay(Context context){
@@ -508,7 +509,7 @@ namespace FXCore{
             }
             
             public override int normalDelay(Context context){
-                int tsize = targetSize - initialSize;
+                int tsize = Math.Abs(targetSize - initialSize);
                 return Math.Max(1, (int)Util.linearConvergeValue(tsize, 1, 20));
             }
         }
