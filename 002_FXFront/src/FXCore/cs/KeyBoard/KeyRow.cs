@@ -213,11 +213,14 @@ namespace FXCore{
 					minWidth += btn.minWidth;
 				}
 				while(minWidth > widthBound){
-					if(button(buttonCount - 3) is KeyButton btn){
+					int at = buttonCount - tailButtonCount - 1;
+					if(button(at) is SpaceFiller) at -= 1;
+					if(at > headButtonCount && button(at) is KeyButton btn && !(btn is SpaceFiller)){
 						minWidth -= btn.minWidth;
 						removeButton(btn);
 					} else {
 						Assert.DebugFalse();
+						break;
 					}
 				}
     			base.layout(config);
