@@ -270,7 +270,7 @@ namespace FXCore
         }
         public class __View : View {
             public readonly EditTermRun run;
-            public __View(EditTermRun run, ViewModel vmodel) : base(run.editor.editorPane, vmodel, Composer.horizontalComposer, null, null, new EditTermRunTouchCountrol()) {
+            public __View(EditTermRun run, ViewModel vmodel) : base(run.editor.editorPane, vmodel, new __Composer(), null, null, new EditTermRunTouchCountrol()) {
                 this.run = run;
             }
             private class __Composer : HorizontalComposer {
@@ -745,6 +745,7 @@ namespace FXCore
                 tbl = extractPrefixesOf(tbl, new List<TokenKey>() { Key.domain, Key.range, Key.det });
                 keys = Parser.getKeys(tbl);
                 Assert.Debug(keys.Count < kcount);
+                if (keys.Count >= kcount) break;
                 kcount = keys.Count;
             }
             return tbl;
