@@ -539,10 +539,11 @@ namespace FXCore
         {
             Assert.Debug(r > 0);
 
-            int tcount = (rowCount + r) * columnCount;
+            int tcount = (rowCount + r) * columnCount + (sideColumnBar != null ? 1 : 0);
+            var a = item(rowCount - 1, columnCount - 1);
             while (itemCount < tcount)
             {
-                addChild(newPlaceHolder());
+                a = addChildAfter(newPlaceHolder(), a);
             }
         }
 
@@ -552,9 +553,9 @@ namespace FXCore
             Assert.Debug(r < rowCount);
 
             int tcount = (rowCount - r) * columnCount;
-            while (itemCount > tcount)
+            while (itemCount > tcount + (sideColumnBar != null ? 1 : 0))
             {
-                removeChild(items.Last());
+                removeChild(items[tcount]);
             }
         }
 
@@ -610,7 +611,7 @@ namespace FXCore
         {
             get
             {
-                var vs = items;
+                var vs = items.Filter((v) => v != sideColumnBar);
                 Assert.Debug(vs.ForAll((i) => i is PlaceholderView));
                 return vs.Map((it) => it as PlaceholderView);
             }
