@@ -59,7 +59,7 @@ namespace FXCore
             var body = scriptView.body;
             var _sub = scriptView._subscript;
 
-            var body_cline = body != null ? body.centerline : fsize * 0.4;
+            var body_cline = body != null ? body.centerlineBottom : fsize * 0.4;
             var body_width = body != null ? body.width : fsize * 0.2;
 
             if (_sub != null)
