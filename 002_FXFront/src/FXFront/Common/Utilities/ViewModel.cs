@@ -42,7 +42,7 @@ namespace FXCore
                     else
                     {
                         var c = InvalidChild.unapply(right);
-                        if (c != null)
+                        if (c != null && !(right is CommandApply))
                         {
                             ic.addInvalidChilds(c);
                             return left;
