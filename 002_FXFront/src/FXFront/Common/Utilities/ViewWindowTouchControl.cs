@@ -169,6 +169,7 @@ namespace FXCore
         { if (__viewTouchController != null) __viewTouchController.handleTouchPressEvent(position, touchPressEvent); }
         protected virtual void handleTouchReleaseEvent(Position position, TouchReleaseEvent touchReleaseEvent)
         {
+            if (__viewTouchController != null) __viewTouchController.handleTouchReleaseEvent(position, touchReleaseEvent);
             switch (touchReleaseEvent.phase)
             {
                 case Event.Phase.target:
