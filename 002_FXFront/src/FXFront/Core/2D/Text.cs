@@ -29,7 +29,7 @@ namespace FXCore
             Func<string, string> __trim = default(Func<string, string>);
             __trim = (s) =>
             {
-                if (s.Length >= 2 && s[0] == ' ' && s[1] == ' ') return " " + __trim(s.Substring(1));
+                if (s.Length >= 2 && s[0] == ' ' && s[1] == ' ') return __trim(s.Substring(1));
                 else if (s.Length >= 1) return s.Substring(0, 1) + __trim(s.Substring(1));
                 else return "";
             };
