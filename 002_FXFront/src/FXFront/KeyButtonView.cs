@@ -166,6 +166,41 @@ namespace FXFront
                 Assert.False();
                 buttonSize = new Size();
             }
+            if (backgroundView != null && backgroundShadowView != null)
+            {
+                if (key is ControlKey)
+                {
+                    SetLayoutBounds(backgroundShadowView, new Rectangle(0, 0, 
+                        buttonSize.width, buttonSize.height));
+                    SetLayoutBounds(backgroundView, new Rectangle(0.5, 0.5, 
+                        buttonSize.width - 1, buttonSize.height - 1));
+                }
+                else
+                {
+                    SetLayoutBounds(backgroundShadowView, new Rectangle(0.5, 1.0, 
+                        buttonSize.width - 0.5, buttonSize.height - 1));
+                    SetLayoutBounds(backgroundView, new Rectangle(0, 0, 
+                        buttonSize.width - 0.5, buttonSize.height - 1));
+                }
+            }
+            if (commentView != null && labelView != null)
+            {
+                SetLayoutBounds(labelView,
+                    new Rectangle(0, 0, buttonSize.width, buttonSize.height * 0.8));
+                SetLayoutBounds(commentView,
+                    new Rectangle(0, buttonSize.height * 0.6, buttonSize.width, buttonSize.height * 0.4));
+            }
+            else
+            {
+                if (labelView != null)
+                {
+                    SetLayoutBounds(labelView, new Rectangle(0, 0, buttonSize.width, buttonSize.height));
+                }
+                if (imageView != null)
+                {
+                    SetLayoutBounds(imageView, new Rectangle(0, 0, buttonSize.width, buttonSize.height));
+                }
+            }
         }
         void updateButtonLabel(Product.KeyInfo keyInfo, bool updateOnly = false)
         {
