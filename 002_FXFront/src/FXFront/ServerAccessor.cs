@@ -40,7 +40,8 @@ namespace FXFront
 
 		public async void postRequest(Url url, string message)
 		{
-			client = new HttpClient();
+			HttpClient current = new HttpClient();
+			client = current;
 		    var body = new StringContent(message, Encoding.UTF8, "text/plain");
 			try
 			{
@@ -59,6 +60,10 @@ namespace FXFront
 			{
 				Console.WriteLine("\nException Caught!");
 				Console.WriteLine("Message :{0} ", e.Message);
+				if (client != current)
+				{
+					return;
+				}
 				this.onConnectionFailed();
 			}
 		}
