@@ -43,6 +43,9 @@ namespace FXFront
     protected override void OnAppearing()
     {
       base.OnAppearing();
+      container.Children.Clear();
+      Platform.setScreenOrientation(portrait: false);
+      Platform.hideStatusBar();
 
       Thickness padding = Xamarin.Forms.PlatformConfiguration.iOSSpecific.Page.SafeAreaInsets(On<iOS>());
       Padding = padding;
