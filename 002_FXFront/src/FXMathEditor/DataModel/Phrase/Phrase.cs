@@ -308,7 +308,7 @@ namespace FXCore
             }
             public override string encodeString()
             {
-                return "-1";
+                return prefixNegative("1");
             }
         }
 
