@@ -25,7 +25,7 @@ namespace FXCore {
 					var S=new ShapeBuilder();
 					switch (markerType) {
 						case MType.cross: {
-							_=S+ShapeBuilder.R(0,0)-ShapeBuilder.B(0,0);
+							_=S+ShapeBuilder.R(0,0)-ShapeBuilder.B(0,0)+(0.0,0.0)-ShapeBuilder.RB(0,0);
 							break;
 						}
 						case MType.slash: {
