@@ -9,6 +9,7 @@ namespace FXFront {
     public class Timeline {
         private readonly long interval;
         private readonly TimelineListener listener;
+        private int generation;
 
         public bool running { get; private set; }
 
@@ -19,8 +20,9 @@ namespace FXFront {
 
         public void play() {
             if (!this.running) {
+                int gen = ++this.generation;
                 Xamarin.Forms.Device.StartTimer(TimeSpan.FromMilliseconds(this.interval), () => {
-                    if (this.running) {
+                    if (this.running && gen == this.generation) {
                         Xamarin.Forms.Device.BeginInvokeOnMainThread(() => {
                             this.listener.onTimer(this);
                         });
