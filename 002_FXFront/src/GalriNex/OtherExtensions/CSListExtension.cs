@@ -47,7 +47,7 @@ namespace CSExtension
 
 		public static void Append<T>(this List<T> list, T a)
 		{
-			list.Insert(Math.Max(0, list.Count - 1), a);
+			list.Add(a);
 		}
 
 		public static List<T> Tail<T>(this List<T> list)
