@@ -195,7 +195,7 @@ namespace FXCore
 			{
 				var dv = displayableView;
 				var src = dv.copySource;
-				if (src != null && !src.isActive && src.display != null)
+				if (src != null && !src.isActive && src.display != null && childDisplayables.Count == src.childDisplayables.Count)
 				{
 					copyDisplay(dcontext, src);
 					Assert.Debug(__display != null);
@@ -676,7 +676,7 @@ namespace FXCore
 		public void measureStyle(Layout.Context context)
 		{
 			if (__styleSpec != null && __styleSpec.cornerRadius != null) {
-				__styleSpec.cornerRadius.measure(context, layoutable);
+				__cornerRadius = __styleSpec.cornerRadius.measure(context, layoutable);
 			} else {
 				__cornerRadius = 0;
 			}
