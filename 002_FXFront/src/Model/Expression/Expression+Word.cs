@@ -16,7 +16,7 @@ namespace FXCore {
     }
 
     override protected View createView(ViewModel viewModel) {
-      return ExpressionView.textVar(viewModel, vtext, new Margin.Spec(
+      return ExpressionView.textVar(viewModel, name, new Margin.Spec(
         left: new Measure.Unit.Em(0.3), right: new Measure.Unit.Em(0.3)));
     }
 
