@@ -198,7 +198,7 @@ namespace FXCore {
     }
 
     public static bool IsDisitributiveOperation(ViewModel vm) {
-      if(SumOf(vm) != null || ProductOf(vm) != null || DivideOf(vm) != null)
+      if(SumOf(vm) != null || MultiplyOf(vm) != null || DivideOf(vm) != null)
         return true;
       if(vm.view != null && vm.view.horzStartWithMinus)
         return true;
