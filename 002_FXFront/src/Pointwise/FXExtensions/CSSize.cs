@@ -61,7 +61,7 @@ namespace FXCore
 
         public override bool Equals(object obj)
         {
-            if(!base.Equals(obj)) return false;
+            if(obj == null) return false;
             if(!(obj is Size)) return false;
             Size sz = (Size)obj;
             return Measure.equalValue(width, sz.width)
