@@ -110,7 +110,7 @@ namespace FXCore
                 removeChildModel(this.balloonContainer, noteInfo.balloonNote);
                 removeChildModel(noteInfo.balloonNote, content);
                 
-                this.__notes[content] = null;
+                this.__notes.Remove(content);
                 this.clearInactiveModel(content);
             }
             else
