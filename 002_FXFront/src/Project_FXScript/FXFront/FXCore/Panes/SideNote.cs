@@ -24,7 +24,7 @@ namespace FXCore
             var view = base.createViewFrame(viewModel, args);
 
             view.fillColor = StyleSpec.Color.White;
-            view.textColor = StyleSpec.Color.White;
+            view.textColor = StyleSpec.Color.Black;
             view.attachTag(View.Tag.lockPlayerDisplay);
             
             return view;
