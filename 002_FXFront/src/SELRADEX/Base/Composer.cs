@@ -370,6 +370,8 @@ namespace FXCore {
                             switch (overflowAlignSpec.align) {
                                 case OverflowAlignSpec.Align.alignLeftTop: offy   = 0;break;
                                 case OverflowAlignSpec.Align.alignRightTop: offy   = 0;break;
+                                case OverflowAlignSpec.Align.alignLeftBottom: offy = target.contentHeight - layoutable.height;break;
+                                case OverflowAlignSpec.Align.alignRightBottom: offy = target.contentHeight - layoutable.height;break;
                             }
                         } else if(target.contentHeight - layoutable.height < offy) {
                             switch (overflowAlignSpec.align) {
