@@ -149,8 +149,11 @@ namespace FXCore {
 		public double measureLength {
 			get {
 				if(!__measureLength.HasValue) {
-					var sample = __segmentedPoints.Map(p => p.position);
-					__measureLength = Position.distance(sample);
+					var len = 0.0;
+					foreach(var segpth in __segmentedPaths) {
+						len += Position.distance(segpth.Item2.Map(p => p.position));
+					}
+					__measureLength = len;
 				}
 				return __measureLength.Value;
 			}
