@@ -109,7 +109,7 @@ namespace FXCore {
 				return new List<Character>() {_char};
 			}
 			else {
-				return children.Map(c => primitiveCharactersFor(c)).Flatten();
+				return children.Map(c => primitiveCharactersFor(c)).Flatten().FilterUnique();
 			}
 		}
 
