@@ -7,6 +7,8 @@ namespace FXCore
         public CharacterT(int id, T tcontent = null) : base(id)
         {
             __tcontent = tcontent;
+            if (tcontent != null)
+                attachContent(tcontent);
         }
 
         public T content { get { return __tcontent; } }
