@@ -32,7 +32,7 @@ namespace FXCore
         public override Model getModel()
         {
             if (__content == null) attachDefaultContent();
-            return __content.getModel();
+            return __content == null ? null : __content.getModel();
         }
 
         public void attachContent(ModelContent _content)
