@@ -2775,12 +2775,12 @@ namespace FXCore
             {
                 // ascii letter
                 return new VariableExpression((char)head.Value, Font.Symbol.symbolUndefined, "",
-                    Expression.ValueType.typeNumberValue);
+                    type.Value);
             }
             Font.Symbol? sym = Font.symbolApply(head.Value); // greeks or symbol
             if (sym.HasValue)
             {
-                return new VariableExpression(' ', sym.Value, "", Expression.ValueType.typeNumberValue);
+                return new VariableExpression(' ', sym.Value, "", type.Value);
             }
             return null;
         }
