@@ -127,7 +127,7 @@ public class RootView: View {
           var eval =
             (fsize*(topBarThickness) +
              fsize*(bodyTopMargin) + rootContent.centerline,
-             Math.Min(fsize, rootContent.centerlineBottom + fsize*bodyBottomMargin));
+             rootContent.centerlineBottom + fsize*bodyBottomMargin);
           return eval;
         } else return (fsize*0.7, fsize*0.4);
       } else
