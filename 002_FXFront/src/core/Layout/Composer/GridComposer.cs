@@ -50,9 +50,11 @@ namespace FXCore
                 if (elements.Count <= columnCount)
                     return elements.Map(l => new List<Layoutable> { l });
                 var rt = new List<List<Layoutable>>();
-                foreach (var (lastE, ocol) in elements.DropRight(elements.Count - columnCount).Zip(__columns(elements.Drop(columnCount))))
+                var firstRow = elements.DropRight(elements.Count - columnCount);
+                var restCols = __columns(elements.Drop(columnCount));
+                for (int i = 0; i < firstRow.Count; i++)
                 {
-                    rt.Add(ocol.Cons(lastE));
+                    rt.Add(i < restCols.Count ? restCols[i].Cons(firstRow[i]) : new List<Layoutable> { firstRow[i] });
                 }
                 return rt;
             }
