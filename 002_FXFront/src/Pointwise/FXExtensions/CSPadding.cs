@@ -78,7 +78,7 @@ namespace FXCore
 
         public override bool Equals(object obj)
         {
-            if(!base.Equals(obj)) return false;
+            if(obj == null) return false;
             if(!(obj is Padding)) return false;
             Sides sides = (Sides)obj;
             return Measure.equalValue(left, sides.left)

@@ -37,7 +37,7 @@ namespace FXCore {
 		// Equality
 		//----------------------------------------------
 		public override bool Equals(object obj) {
-			if (!base.Equals(obj)) {
+			if (obj == null) {
 				return false;
 			}
 			if (!(obj is Margin)) {
