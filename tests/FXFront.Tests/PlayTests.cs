@@ -16,6 +16,7 @@ namespace FXFront.Tests
 			app.tap("toolbar Play");
 			Assert.StartsWith("==  == (landscape) (no status bar)", app.screen());
 			Assert.True(app.waitFor(() => count(app, "2×x+1=7") == 2, 10000));   // the problem text, then the first step
+			Assert.Contains("the ", app.drawn());                            // the problem text wraps within its width bound
 			Assert.DoesNotContain("x=3", app.drawn());
 			app.tap("button U+E034");                                        // pause
 			app.wait(2500);
