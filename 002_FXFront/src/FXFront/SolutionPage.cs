@@ -77,7 +77,7 @@ namespace FXFront
       container.Children.Add(buttonConainer);
       BoxView paperView = new BoxView();
       paperView.BackgroundColor = new Color(0,0,0,0.3);
-      paperView.CornerRadius = (Xamarin.Forms.CornerRadius?)deltaBottom ?? default;
+      paperView.CornerRadius = deltaBottom;
       AbsoluteLayout.SetLayoutFlags(paperView, AbsoluteLayoutFlags.All);
       AbsoluteLayout.SetLayoutBounds(paperView, new Rectangle(0, 0, 1, 1));
       buttonConainer.Children.Add(paperView);
