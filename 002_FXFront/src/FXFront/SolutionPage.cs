@@ -87,7 +87,7 @@ namespace FXFront
       stepBackButton = addButton(buttonConainer, "\ue5dc",
                         new Rectangle(btnSpacing + deltaX, deltaY, btnWidth, btnHeight));
       stepBackButton.Clicked += (sender, arg) => { resetToolBarTimer(); onStepBack(); };
-      playButton = addButton(buttonConainer, "\ue034",
+      playButton = addButton(buttonConainer, pauseButtonChar.ToString(),
                         new Rectangle(btnSpacing + 2*deltaX, deltaY, btnWidth, btnHeight));
       playButton.Clicked += (sender, arg) => {
                                      resetToolBarTimer();
