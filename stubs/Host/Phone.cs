@@ -24,6 +24,8 @@ namespace FXFront.Host
 		readonly Dictionary<Type, Type> rendererTypes = new Dictionary<Type, Type>();
 		readonly Dictionary<VisualElement, IVisualElementRenderer> renderers = new Dictionary<VisualElement, IVisualElementRenderer>();
 		readonly List<(string label, Action action)> tappables = new List<(string, Action)>();
+		/** Where the last screen() drew its paths (shapes), in dp. */
+		public readonly List<(double x, double y)> paths = new List<(double, double)>();
 		readonly CultureInfo culture = CultureInfo.InvariantCulture;
 
 		public global::Android.App.Activity activity { get; private set; }
@@ -156,6 +158,7 @@ namespace FXFront.Host
 		public string screen()
 		{
 			tappables.Clear();
+			paths.Clear();
 			var text = new StringBuilder();
 			var page = currentPage;
 			text.AppendLine("== " + (page.Title ?? "") + " ==" + (activity.RequestedOrientation == global::Android.Content.PM.ScreenOrientation.Landscape ? " (landscape)" : "")
@@ -253,6 +256,7 @@ namespace FXFront.Host
 					: (x: ox + d.x / density, y: oy + d.y / density, d.text, colour: colour(d.color)))
 				.OrderBy(d => Math.Round(d.y)).ThenBy(d => d.x).ToList();
 			text.AppendLine("  (" + canvas.drawn.Count(d => d.kind != "text") + " shapes drawn)");
+			paths.AddRange(canvas.drawn.Where(d => d.kind == "path").Select(d => (ox + d.x / density, oy + d.y / density)));
 			foreach (var line in strings.GroupBy(d => Math.Round(d.y)))
 			{
 				text.AppendLine("  y=" + line.Key.ToString(culture) + ": " + string.Join(" ", line.Select(d => "\"" + d.text + "\"@" + Math.Round(d.x).ToString(culture) + d.colour)));

@@ -1,8 +1,11 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
+using FXFront.Solver;
 using Xunit;
 using Assert = Xunit.Assert;
 using static FXFront.Tests.EditorTests;
@@ -75,6 +78,25 @@ namespace FXFront.Tests
 				Assert.Contains(dialog, app.screen());
 				Assert.Contains("tap: SOLVE", app.screen());                 // still in the editor
 			}
+		}
+
+		[Fact]
+		public void aSolvedMatrixWithASideColumnDrawsItsBarBetweenTheColumns()
+		{
+			var w = new FormatWriter().raw(new byte[] { 0xA3, 0x0B, 0xCC, 0x76 });
+			var matrix = w.functor(0x3080, v => v.u16(2).u16(3).u16(1), w.number(1), w.number(2), w.number(3), w.number(4), w.number(5), w.number(6));
+			var problem = w.problemText(0x1400, new FormatWriter.Part[0], w.paragraph(w.inlineText("Solve")));
+			var reply = w.u16(0x0100).write(w.solution(problem, new List<FormatWriter.Part> { w.blockExpression(matrix) }, null)).bytes();
+			var app = newProblemEditor();
+			app.keys("x", "=", "1");
+			using (new Replying(reply))
+			{
+				app.key("SOLVE");
+				Assert.True(app.waitFor(() => app.drawn().Contains("123")));
+			}
+			var row = Regex.Match(app.screen(), "\"1\"@(\\d+) \"2\"@(\\d+)");
+			double first = int.Parse(row.Groups[1].Value), second = int.Parse(row.Groups[2].Value);
+			Assert.Contains(app.paths(), p => p.x > first + 5 && p.x < second);     // the 2×(1|2) matrix's side bar
 		}
 
 		[Fact]

@@ -63,6 +63,8 @@ namespace FXFront.Tests
 		public bool back() { return phone.back(); }
 		public void wait(double ms) { phone.wait(ms); }
 		public dynamic currentPage { get { return phone.currentPage; } }
+		/** Where the screen's paths (shapes) are drawn, in dp. */
+		public List<(double x, double y)> paths() { screen(); return phone.paths; }
 
 		/** Taps the numbered thing whose label contains the text. */
 		public bool tap(string label) { return tapMatching(@"^\[\d+\] .*" + Regex.Escape(label)); }

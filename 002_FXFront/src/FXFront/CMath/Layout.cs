@@ -204,7 +204,7 @@ namespace FXCore
 
         int __rowCount, __columnCount;
 
-        public GridView(ViewPane vpane, ViewModel vmodel, int rowCount, int columnCount, Composer.AlignSpec.Align align, Margin.Spec? elementMargin) : base(vpane, vmodel, new __Composer(align))
+        public GridView(ViewPane vpane, ViewModel vmodel, int rowCount, int columnCount, Composer.AlignSpec.Align align, Margin.Spec? elementMargin, Composer composer = null) : base(vpane, vmodel, composer ?? new __Composer(align))
         {
             this.align = align;
             this.elementMargin = elementMargin;
@@ -218,7 +218,7 @@ namespace FXCore
         {
         }
 
-        private class __Composer : GridComposer
+        protected class __Composer : GridComposer
         {
             public __Composer(Composer.AlignSpec.Align align) : base(align)
             {
@@ -317,7 +317,7 @@ namespace FXCore
     {
         public readonly int sideColumnCount;
 
-        public GridHolderView(ViewPane vpane, ViewModel vmodel, int rowCount, int columnCount, Composer.AlignSpec.Align align, Margin.Spec? elementMargin, int sideColumnCount) : base(vpane, vmodel, rowCount, columnCount, align, elementMargin)
+        public GridHolderView(ViewPane vpane, ViewModel vmodel, int rowCount, int columnCount, Composer.AlignSpec.Align align, Margin.Spec? elementMargin, int sideColumnCount) : base(vpane, vmodel, rowCount, columnCount, align, elementMargin, new __Composer(align))
         {
             this.sideColumnCount = sideColumnCount;
             fillPlaceHolders();
@@ -420,10 +420,12 @@ namespace FXCore
                 return null;
             }
         }
-        private static readonly __Composer __composer = new __Composer();
-
-        private class __Composer : Composer
+        private class __Composer : GridView.__Composer
         {
+            public __Composer(Composer.AlignSpec.Align align) : base(align)
+            {
+            }
+
             public override void composeNoneAutoParts(Layout.Context context, Layoutable target)
             {
                 if (target.source is GridHolderView)
