@@ -300,10 +300,10 @@ namespace FXFront.Droid
 					canvas.DrawPath(path, pathPainter);
 					canvas.Translate(scale(-x), scale(-y));
 				}
-				if (lineStyle_ is LineStyle lineStyle)
-				{
-					strokePath(x, y, renderPath, lineStyle);
-				}
+			}
+			if (lineStyle_ is LineStyle lineStyle)
+			{
+				strokePath(x, y, renderPath, lineStyle);
 			}
 		}
 
